@@ -1,0 +1,12 @@
+using Avalonia.Controls;
+
+namespace DreadHunger;
+
+public partial class ModInfoView : UserControl
+{
+    public ModInfoView()
+    {
+        // Loads the paired XAML, whose bindings expect a ModInfo DataContext.
+        this.InitializeComponent();
+    }
+}

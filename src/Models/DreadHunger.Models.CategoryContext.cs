@@ -1,0 +1,9 @@
+using System.Text.Json.Serialization;
+
+namespace DreadHunger.Models
+{
+    [JsonSerializable(typeof(CategoryDictionary))]
+    public partial class CategoryContext : JsonSerializerContext
+    {
+    }
+}

@@ -1,0 +1,16 @@
+using System.Text.Json.Serialization;
+
+namespace DreadHunger.Models;
+
+/// <summary>
+/// ResponseContext lets System.Text.Json handle this reply without runtime reflection.
+/// </summary>
+public class Response
+{
+    public int Code { get; set; }
+
+    public string Message { get; set; }
+}
+
+[JsonSerializable(typeof(Response))]
+public partial class ResponseContext : JsonSerializerContext;
