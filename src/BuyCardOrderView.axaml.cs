@@ -7,18 +7,10 @@ using Avalonia.Media;
 using Avalonia.Media.Imaging;
 namespace DreadHunger;
 
-public class BuyCardOrderView : Avalonia.Controls.UserControl
+public partial class BuyCardOrderView : Avalonia.Controls.UserControl
 {
   public BuyCardOrderView()
   {
     this.InitializeComponent();
-  }
-  [GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.2.1.0")]
-  [ExcludeFromCodeCoverage]
-  public void InitializeComponent(bool loadXaml = true)
-  {
-    if (!loadXaml)
-      return;
-    AvaloniaXamlLoader.Load((object) this);
   }
 }

@@ -6,7 +6,7 @@ public partial class ModInfoView : UserControl
 {
     public ModInfoView()
     {
-        // Loads the paired XAML, whose bindings expect a ModInfo DataContext.
+        // Loads the paired XAML, whose bindings expect a ModInfoViewModel DataContext.
         this.InitializeComponent();
     }
 }

@@ -24,9 +24,9 @@ public partial class ModManualManageWindow : SukiWindow
         var viewModel = DataContext as ModManualManageWindowViewModel;
         if (viewModel == null)
             return;
-        if (e.Data.Contains(DataFormats.Files))
+        if (e.DataTransfer.Contains(DataFormat.File))
         {
-            var files = e.Data.GetFiles()
+            var files = e.DataTransfer.TryGetFiles()!
                 .Where(x => Path.GetExtension(x.Name) == ".pak");
             if (files.Count() > 0)
             {

@@ -1,7 +1,6 @@
 using Avalonia.Controls;
 using SukiUI.Theme;
 using CommunityToolkit.Mvvm.Messaging;
-using DreadHunger.Infra.Enum;
 using DreadHunger.ViewModels;
 using DreadHunger.Views;
 

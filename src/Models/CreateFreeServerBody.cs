@@ -1,5 +1,4 @@
 using System.Text.Json.Serialization;
-using DreadHunger.Utils;
 
 namespace DreadHunger.Models;
 

@@ -1,5 +1,10 @@
+using System.Text.Json.Serialization;
+
 namespace DreadHunger.Models
 {
+    /// <summary>
+    /// ResponseContext lets System.Text.Json handle this reply without runtime reflection.
+    /// </summary>
     public class Response
     {
         public int Code { get; set; }
@@ -8,4 +13,7 @@ namespace DreadHunger.Models
         /// </summary>
         public string Message { get; set; }
     }
+
+    [JsonSerializable(typeof(Response))]
+    public partial class ResponseContext : JsonSerializerContext;
 }

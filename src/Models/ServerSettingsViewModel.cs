@@ -59,43 +59,4 @@ namespace DreadHunger.Models
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
-    /// <summary>
-    /// 游戏玩法信息领域
-    /// </summary>
-    public class PlayInfo
-    {
-        /// <summary>
-        ///  游戏玩法编号
-        /// </summary>
-        public string? Play { get; set; }
-        /// <summary>
-        /// 玩法类型
-        /// </summary>
-        public int PlayType { get; set; }
-        /// <summary>
-        /// 玩法名称
-        /// </summary>
-        public string? PlayName { get; set; }
-        /// <summary>
-        /// 玩法介绍
-        /// </summary>
-        public string? PlayIntroduce { get; set; }
-        /// <summary>
-        /// 是否免费
-        /// </summary>
-        public int PlayIsFree { get; set; }
-        /// <summary>
-        /// 是否需要mod
-        /// </summary>
-        public int IsNeedMod { get; set; }
-        /// <summary>
-        /// mod名称
-        /// </summary>
-        public string ModName { get; set; }
-    }
-
-    /// <summary>
-    /// 游戏玩法字典类，继承自<see cref="Dictionary{TKey,TValue}"/>，其中键为字符串，值为<see cref="PlayInfo"/>
-    /// </summary>
-    public class PlayInfoDictionary : Dictionary<string, PlayInfo> { }
 }

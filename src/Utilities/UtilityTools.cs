@@ -74,7 +74,7 @@ namespace DreadHunger.Utilities
             else return false;
         }
 
-        public static bool IsQQNumber(string text)
+        public static bool IsQQNumber(this string text)
         {
             if (string.IsNullOrWhiteSpace(text))
             {
@@ -84,7 +84,7 @@ namespace DreadHunger.Utilities
             // 使用正则表达式匹配QQ号  
             return Regex.IsMatch(text, pattern);
         }
-        public static bool IsChinesePhoneNumber(string text)
+        public static bool IsChinesePhoneNumber(this string text)
         {
             if (string.IsNullOrWhiteSpace(text))
             {
@@ -173,7 +173,7 @@ namespace DreadHunger.Utilities
             }
         }
 
-        public static string EncryptString(string plainText)
+        public static string EncryptString(this string plainText)
         {
             using (Aes aesAlg = Aes.Create())
             {
@@ -358,7 +358,7 @@ namespace DreadHunger.Utilities
         #endregion
 
         #region 替换字符串中间1/3
-        public static string ReplaceMiddleThird(string input)
+        public static string ReplaceMiddleThird(this string input)
         {
             // 检查输入是否为空
             if (string.IsNullOrEmpty(input))
@@ -494,7 +494,7 @@ namespace DreadHunger.Utilities
         #endregion
 
         #region 计算Md5
-        public static string CalculateMD5Checksum(string filePath)
+        public static string CalculateMD5Checksum(this string filePath)
         {
             try
             {

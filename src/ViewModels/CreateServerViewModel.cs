@@ -22,7 +22,7 @@ namespace DreadHunger.ViewModels
         [ObservableProperty] private bool _isActive;
         [ObservableProperty] private ICreateServer _activeVm;
 
-        public CreateServerViewModel(PageNavigationService nav, ConfigManager configManager, ISukiDialogManager dialogManager, ISukiToastManager toastManager) : base("创建服务器", MaterialIconKind.TabletPlaylist, "能自己搭配玩法的服务器 免搭建 点击即用", 1)
+        public CreateServerViewModel(PageNavigationService nav, ConfigManager configManager, ISukiDialogManager dialogManager, ISukiToastManager toastManager) : base("创建服务器", MaterialIconKind.PlaylistPlay, "能自己搭配玩法的服务器 免搭建 点击即用", 1)
         {
             DialogManager = dialogManager;
             ToastManager = toastManager;

@@ -27,7 +27,7 @@ namespace DreadHunger.ViewModels
 
         private GameSettings PlayerSettings;
 
-        private GameSettings DefaultSettings;
+        public GameSettings DefaultSettings { get; }
         private ISukiDialog _dialog;
 
         private Action<GameSettings> Saved;

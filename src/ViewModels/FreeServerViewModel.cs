@@ -23,7 +23,7 @@ namespace DreadHunger.ViewModels
         private FreeServerControls? _freeServerControl;
 
         public FreeServerViewModel(PageNavigationService nav, ConfigManager configManager, ISukiDialogManager dialogManager, ISukiToastManager toastManager)
-            : base("原版公益服", MaterialIconKind.BadgeHeart, "官方原版玩法服务器 不限时 不限次数", 2)
+            : base("原版公益服", MaterialIconKind.HeartCircle, "官方原版玩法服务器 不限时 不限次数", 2)
         {
             _configManager = configManager;
             _nav = nav;

@@ -15,19 +15,18 @@ public partial class HistoryViewModel:ObservableObject
     [ObservableProperty] private bool _isBusy;
     [ObservableProperty] private ObservableCollection<GameHistoryViewModel> _gameHistory = [];
     
-    public ToastManager ToastManager { get; }
+    public ISukiToastManager ToastManager { get; }
     public ISukiDialogManager DialogManager { get; }
     private readonly ConfigManager _configManager;
    
 
-    public HistoryViewModel(ToastManager toastManager, ISukiDialogManager dialogManager)
+    public HistoryViewModel(ISukiToastManager toastManager, ISukiDialogManager dialogManager, ConfigManager configManager)
     {
         ToastManager = toastManager;
         DialogManager = dialogManager;
-        _configManager = ConfigManager.Instance;
-        // GameHistory is set to the config's own collection instance, not a copy. Entries added to
-        // that collection therefore show up here without a reload.
-        GameHistory = _configManager.GetConfig().OnlineGameHistory;
+        _configManager = configManager;
+        // GameHistory is a copy of the config's GameHistories, the list the report page reads.
+        GameHistory = new(_configManager.GetConfig().GameHistories.Select(x => new GameHistoryViewModel { Time = x.Time, Link = x.Link }));
         // This handler runs on every later change but shows the info toast only when a change
         // leaves the list empty. It does not run at construction, even if the list starts empty.
         GameHistory.CollectionChanged += (_, _) =>

@@ -5,6 +5,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using DreadHunger.Models;
 using DreadHunger.Services;
+using DreadHunger.Services.Interfaces;
 using DreadHunger.Utilities;
 using SukiUI.Dialogs;
 using SukiUI.Toasts;

@@ -14,10 +14,16 @@ public partial class PlayerInfoViewModel:ObservableObject
 
     private Player _player;
 
+    [ObservableProperty]
+    public Player _playerInfo;
+    public readonly ReportViewModel _reportViewModel;
+
     public PlayerInfoViewModel(Player player,ReportViewModel viewModel)
     {
         _player = player;
         _viewModel = viewModel;
+        PlayerInfo = player;
+        _reportViewModel = viewModel;
         PlayerName = player.Name;
         // SteamId shows the player's EOSPlus value, the same value Selected copies into the
         // report.
@@ -33,5 +39,11 @@ public partial class PlayerInfoViewModel:ObservableObject
         _viewModel.SelectedPlayerInfo = _player;
         _viewModel.Name = _player.Name;
         _viewModel.EOSPlus = _player.EOSPlus;
+    }
+    [RelayCommand]
+    public void Select()
+    {
+        // Sets the shared selection on the owning ReportViewModel, which CopyUserInfo then reads.
+        _reportViewModel.SelectedPlayerInfo = PlayerInfo;
     }
 }

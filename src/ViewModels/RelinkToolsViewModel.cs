@@ -40,7 +40,7 @@ namespace DreadHunger.ViewModels
         private ObservableCollection<IpInfoViewModel> _ipViewList = new ObservableCollection<IpInfoViewModel>();
         public ISukiDialogManager DialogManager { get; }
         public ISukiToastManager ToastManager { get; }
-        public RelinkToolsViewModel(PageNavigationService nav, ConfigManager configManager, ISukiDialogManager dialogManager, ISukiToastManager toastManager) : base("一键重连", Material.Icons.MaterialIconKind.ReconnectRoute, "一键连回上次战局【会卡麦】", 9)
+        public RelinkToolsViewModel(PageNavigationService nav, ConfigManager configManager, ISukiDialogManager dialogManager, ISukiToastManager toastManager) : base("一键重连", Material.Icons.MaterialIconKind.LanConnect, "一键连回上次战局【会卡麦】", 9)
         {
             _configManager = configManager;
             DialogManager = dialogManager;

@@ -75,6 +75,11 @@ public partial class ServerControlViewModel : ObservableObject, ICreateServer
     [ObservableProperty] private List<string> _modeCheckbox;
 
     /// <summary>
+    /// The players the server's session list reports, shown beside the controls.
+    /// </summary>
+    public ServerSessionsViewModel Sessions { get; }
+
+    /// <summary>
     /// This builds the screen for a server that is already running. It shows no waiting dialog,
     /// WaitStartTime stays 0, and ModeCheckbox stays empty, so invites carry only the map.
     /// </summary>
@@ -112,6 +117,7 @@ public partial class ServerControlViewModel : ObservableObject, ICreateServer
         }
 
 
+        Sessions = new ServerSessionsViewModel(this);
         // This is a background thread, so it does not keep the process alive after the window
         // closes.
         new Thread(this.ServerHandler) { IsBackground = true }.Start();
@@ -170,6 +176,7 @@ public partial class ServerControlViewModel : ObservableObject, ICreateServer
         }
 
 
+        Sessions = new ServerSessionsViewModel(this);
         // Polling starts before the waiting dialog opens, so a server that ends during startup is
         // still handled.
         new Thread(this.ServerHandler) { IsBackground = true }.Start();

@@ -21,9 +21,14 @@ public partial class ServerSessionsViewModel : ObservableObject
 
     [ObservableProperty] private List<string> modeList = [];
 
-    [ObservableProperty] private int mapPlayers;
+    [ObservableProperty] [NotifyPropertyChangedFor(nameof(PlayerHeader))] private int mapPlayers;
 
-    [ObservableProperty] private int inGamePlayers;
+    [ObservableProperty] [NotifyPropertyChangedFor(nameof(PlayerHeader))] private int inGamePlayers;
+
+    /// <summary>
+    /// The heading of the control panel's player list, e.g. "玩家 码头5 游戏内10".
+    /// </summary>
+    public string PlayerHeader => $"玩家 码头{MapPlayers} 游戏内{InGamePlayers}";
 
     [ObservableProperty] private List<string> dayList = [];
 
@@ -50,8 +55,8 @@ public partial class ServerSessionsViewModel : ObservableObject
 
     public void ServerSessions()
     {
-        if (HttpService.Sessoins(ViewModel.ViewModel._configManager.GetConfig().Owner,
-                ViewModel.FileViewModel.ServerSettingsVm.ViewModel.ToastManager,
+        if (HttpService.Sessoins(ViewModel._configManager.GetConfig().Owner,
+                ViewModel.ToastManager,
                 out var response))
         {
             try

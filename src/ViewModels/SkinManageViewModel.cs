@@ -1,6 +1,7 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using DreadHunger.Models;
 using DreadHunger.Services;
+using DreadHunger.Services.Interfaces;
 using Material.Icons;
 using SukiUI.Dialogs;
 using SukiUI.Toasts;

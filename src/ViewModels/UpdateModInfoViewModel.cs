@@ -3,6 +3,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using DreadHunger.Models;
 using DreadHunger.Services;
+using DreadHunger.Services.Interfaces;
 using DreadHunger.Utilities;
 using System;
 using System.IO;

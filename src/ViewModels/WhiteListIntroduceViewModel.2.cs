@@ -29,6 +29,8 @@ namespace DreadHunger.ViewModels
         public void OpenReportCommand()
         {
             _pageNavigationService.RequestNavigation<ReportViewModel>();
+            // The dialog closes so the report page, where the ID is copied, can be used.
+            _sukiDialog.Dismiss();
         }
     }
 }

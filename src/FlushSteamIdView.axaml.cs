@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace DreadHunger;
+
+public partial class FlushSteamIdView : UserControl
+{
+    public FlushSteamIdView()
+    {
+        InitializeComponent();
+    }
+}

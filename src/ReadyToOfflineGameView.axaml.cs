@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace DreadHunger;
+
+public partial class ReadyToOfflineGameView : UserControl
+{
+    public ReadyToOfflineGameView()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,1 @@
+// stand-in patch script (served by stubs/Backend); does nothing
