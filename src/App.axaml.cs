@@ -50,7 +50,7 @@ public class App : Application
     /// Each AddView call receives services, so these pairs go into the same collection the provider
     /// is later built from.
     /// </summary>
-    private static SukiViews ConfigureViews(ServiceCollection services)
+    internal static SukiViews ConfigureViews(ServiceCollection services)
     {
         return new SukiViews()
             .AddView<MainWindow, MainWindowViewModel>(services)
@@ -107,7 +107,7 @@ public class App : Application
     /// Each service here is one instance shared for the whole run, so configuration, toasts and
     /// dialogs are common to every page.
     /// </summary>
-    private static ServiceProvider ConfigureServices(ServiceCollection services)
+    internal static ServiceProvider ConfigureServices(ServiceCollection services)
     {
         services
             .AddSingleton<ClipboardService>()

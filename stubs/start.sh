@@ -16,7 +16,7 @@ out=bin/Debug/net10.0
 
 for project in src/DreadHunger.csproj stubs/Backend/Backend.csproj stubs/Game/Dhc/Dhc.csproj \
                stubs/Game/Shipping/Shipping.csproj stubs/Game/Steam/Steam.csproj; do
-  dotnet build "$root/$project" -nologo -v q
+  dotnet build "$root/$project" -nologo -v q -clp:ErrorsOnly
 done
 
 pids=()

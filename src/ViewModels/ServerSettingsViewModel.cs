@@ -23,6 +23,7 @@ public partial class ServerSettingsViewModel : ObservableObject , ICreateServer
     /// existing pipe. The listener itself is created with the short name.
     /// </summary>
     private const string PipeName = @"\\.\pipe\DHCreateServer";
+    private static bool _pipeStarted;
 
     [ObservableProperty] private bool _isBusy;
 
@@ -48,9 +49,10 @@ public partial class ServerSettingsViewModel : ObservableObject , ICreateServer
             LoadPlayRadioButton();
         }){IsBackground = true}.Start();
 
-        // The listener thread starts only when no pipe with this path is found.
-        if (!File.Exists(PipeName))
+        // The listener thread starts only when no pipe with this path is found, and once per process.
+        if (!File.Exists(PipeName) && !_pipeStarted)
         {
+            _pipeStarted = true;
             new Thread(AutoCreateServerPipe){IsBackground = true}.Start();
         }
     }
