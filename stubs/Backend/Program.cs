@@ -136,6 +136,7 @@ app.MapPost("/api/chat/send", (JsonElement body) =>
     if (content == "关键词列表")
         return Reply(0, string.Join(";", File.ReadAllLines(Path.Combine(dataDir, "keywords.txt")).Where(x => x.Trim().Length > 0)));
     if (NameError(Str(body, "Nickname")) is { } error) return Reply(1, error);
+    if (!string.IsNullOrWhiteSpace(Str(body, "Player"))) return Reply(1, Refused); // a message that carries a card key
     lock (messages)
         messages.Add(new ChatLine(++nextId, Str(body, "Nickname")!.Trim(), content, DateTime.Now));
     return Reply(0, "");
@@ -180,12 +181,14 @@ app.Map("/lobby/v1/{deployment}/lobbies/filter", (HttpContext context) =>
 Console.WriteLine($"stand-in server on {baseUrl} (https on {httpsPort})");
 app.Run();
 
-// The list's MD5 field of each entry becomes the MD5 of the file it names under data/files/<folder>.
+// The list's empty MD5 field of each entry becomes the MD5 of the file it names under data/files/<folder>; a given
+// one stays (a catalogue entry whose file doesn't match it).
 string WithMd5(string list, (string File, string Md5, string Folder) field)
 {
     var array = JsonNode.Parse(list)!.AsArray();
     foreach (var item in array)
     {
+        if ((string?)item![field.Md5] is { Length: > 0 }) continue;
         var path = Path.Combine(dataDir, "files", field.Folder, (string)item![field.File]!);
         item[field.Md5] = Convert.ToHexStringLower(MD5.HashData(File.ReadAllBytes(path)));
     }

@@ -1,0 +1,1 @@
+stand-in sig file for mod SampleBroken
