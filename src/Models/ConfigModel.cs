@@ -60,7 +60,7 @@ public class ConfigModel
     {
         Owner = owner;
         Version = version;
-        DirectoryPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "DreadHungerTools");
+        DirectoryPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "DreadHungerTools");
         ThemeFile = Path.Combine(DirectoryPath, "Theme.json");
         CardFile = Path.Combine(DirectoryPath, "Card.dat");
         IPConfigFile = Path.Combine(DirectoryPath, "IpList.dat");
@@ -73,7 +73,7 @@ public class ConfigModel
         DhcFile = Path.Combine(DirectoryPath, "dhc.exe");
         DhcDllFile = Path.Combine(DirectoryPath, "dhc.dll");
         LogFilePath = Path.Combine(DirectoryPath, "Logs");
-        GameIni = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "DreadHunger", "Saved", "Config", "WindowsNoEditor", "Game.ini");
+        GameIni = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), "DreadHunger", "Saved", "Config", "WindowsNoEditor", "Game.ini");
         Directory.CreateDirectory(DirectoryPath);
         Directory.CreateDirectory(LogFilePath);
 

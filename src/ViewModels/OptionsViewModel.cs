@@ -182,12 +182,12 @@ namespace DreadHunger.ViewModels
                     {
                         var topLevel = TopLevel.GetTopLevel(_visual);
                         var storageProvider = topLevel.StorageProvider;
-                        var files = storageProvider.OpenFilePickerAsync(new FilePickerOpenOptions()
+                        var files = Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(() => storageProvider.OpenFilePickerAsync(new FilePickerOpenOptions()
                         {
                             FileTypeFilter = [DreadHunger],
                             Title = "请选择【DreadHunger.exe】文件",
                             AllowMultiple = false
-                        }).Result.FirstOrDefault();
+                        })).Result.FirstOrDefault();
                         if (files != null)
                         {
                             // The shipping path is resolved from the folder that holds the

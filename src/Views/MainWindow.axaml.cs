@@ -167,6 +167,7 @@ public partial class MainWindow : SukiWindow
                             if (HttpService.GetBytesByUrl(UrlService.GetUrlByChannelName("Update", _configModel.Owner), out var fileData))
                             {
                                 File.WriteAllBytes(_configModel.UpdateFile, fileData);
+                                if (!OperatingSystem.IsWindows()) File.SetUnixFileMode(_configModel.UpdateFile, File.GetUnixFileMode(_configModel.UpdateFile) | UnixFileMode.UserExecute);
                                 Dispatcher.UIThread.InvokeAsync(() =>
                                 {
                                     viewModel.ToastManager.CreateSimpleInfoToast()
