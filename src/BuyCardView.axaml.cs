@@ -60,11 +60,13 @@ public partial class BuyCardView : UserControl
 						var timeCardInfo = JsonSerializer.Deserialize(response.Message, typeof(TimeCardInfo), options) as TimeCardInfo;
 						foreach (var channel in timeCardInfo.PayChannelList)
 						{
-							viewModel.PayChannelList.Add(new PayChannelInfoViewModel(viewModel, channel, viewModel._clipboardService));
+							var payChannel = new PayChannelInfoViewModel(viewModel, channel, viewModel._clipboardService);
+							Dispatcher.UIThread.Invoke(() => viewModel.PayChannelList.Add(payChannel));
 						}
 						foreach (var item in timeCardInfo.CardList)
 						{
-							viewModel.TimeCardList.Add(new TimeCardViewModel(viewModel, item));
+							var timeCard = new TimeCardViewModel(viewModel, item);
+							Dispatcher.UIThread.Invoke(() => viewModel.TimeCardList.Add(timeCard));
 						}
 					}
 					// HasCard is set only when a saved card exists and is not blank. Otherwise

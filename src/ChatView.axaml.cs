@@ -65,7 +65,8 @@ public partial class ChatView : UserControl
                         {
                             foreach (var item in resultList)
                             {
-                                viewModel.MessagesList.Add(new MessageViewModel(item, viewModel));
+                                var message = new MessageViewModel(item, viewModel);
+                                Dispatcher.UIThread.Invoke(() => viewModel.MessagesList.Add(message));
                             }
                         }
                     }

@@ -60,9 +60,8 @@ public partial class ModManualManageWindow : SukiWindow
                         File.Copy(file.Path.LocalPath, gameModfile, true);
                         File.Copy(sigFile, gameSigfile, true);
                         FluentSukiToastBuilder.WithContent(FluentSukiToastBuilder.WithTitle(FluentSukiToastBuilder.CreateSimpleInfoToast(viewModel.ToastManager), "通知"), Path.GetFileNameWithoutExtension(file.Name) +"安装成功").Queue();
-                        // The entry keeps the dropped source path, not the installed path.
-                        viewModel.ModList.Add(new ModManualInfoViewModel(viewModel, file.Path.LocalPath,
-                            true, viewModel.ConfigManager.GetConfig().Theme.WindowWidth));
+                        viewModel.ModList.Add(new ModManualInfoViewModel(viewModel, gameModfile,
+                            true, viewModel.ConfigManager.GetConfig().Theme.WindowWidth * 0.8));
                         viewModel.FlushModList();
                     }
                     catch (Exception ex)

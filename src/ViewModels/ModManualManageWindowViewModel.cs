@@ -44,7 +44,7 @@ namespace DreadHunger.ViewModels
             {
                 if (ModList.All(x => x.PakPath != pak))
                 {
-                    ModList.Add(new ModManualInfoViewModel(this, pak, true, ConfigManager.GetConfig().Theme.WindowWidth));
+                    ModList.Add(new ModManualInfoViewModel(this, pak, true, ConfigManager.GetConfig().Theme.WindowWidth * 0.8));
                 }
             }
         }

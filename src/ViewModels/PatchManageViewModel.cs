@@ -331,6 +331,8 @@ namespace DreadHunger.ViewModels
             { IsBackground = true };
             thread.Start();
         }
+        // One refresh at a time: the start-up refresh and the page's Loaded refresh would otherwise both fill the list.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public void FlushPatch(bool IsFirst)
         {
             if (PatchInfoViewModels.FirstOrDefault(x=>x.IsDownload)==null)

@@ -40,6 +40,8 @@ namespace DreadHunger.ViewModels
            
         }
 
+        // One refresh at a time: the start-up refresh and the page's Loaded refresh would otherwise both fill the list.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public void FlushMod(bool IsFirst)
         {
             // Skip the refresh while any mod is downloading. Rebuilding the list would drop those
@@ -64,7 +66,7 @@ namespace DreadHunger.ViewModels
                 subcategoriesViewModel = Selected.Selected;
             }
             // Cleared before fetching, so if either request fails the list stays empty.
-            MainCategories.Clear();
+            Avalonia.Threading.Dispatcher.UIThread.Invoke(() => MainCategories.Clear());
             List<ModContent> mods;
             if (HttpService.GetModList(ConfigManager.GetConfig().Owner, out mods))
             {
@@ -102,7 +104,7 @@ namespace DreadHunger.ViewModels
                             }
                         }
 
-                        MainCategories.Add(main);
+                        Avalonia.Threading.Dispatcher.UIThread.Invoke(() => MainCategories.Add(main));
                         if (before != null)
                         {
                             if (before.Name == main.Name)
@@ -117,7 +119,7 @@ namespace DreadHunger.ViewModels
                     {
                         if (MainCategories[i].CategoryLists.Count == 0)
                         {
-                            MainCategories.Remove(MainCategories[i]);
+                            Avalonia.Threading.Dispatcher.UIThread.Invoke(() => MainCategories.Remove(MainCategories[i]));
                         }
                     }
                    
