@@ -14,6 +14,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
+using Avalonia.Threading;
 
 public partial class ServerSessionsViewModel : ObservableObject
 {
@@ -38,11 +39,11 @@ public partial class ServerSessionsViewModel : ObservableObject
     public ServerSessionsViewModel(ServerControlViewModel viewModel)
     {
         ViewModel = viewModel.ViewModel;
-        // This loop polls once a second and has no exit condition. As a background thread it ends
-        // only with the process.
+        // This loop polls once a second while the control panel is active; the match monitor clears
+        // IsActive when the match ends.
         new Thread(() =>
         {
-            while (true)
+            while (ViewModel.IsActive)
             {
                 ServerSessions();
                 Thread.Sleep(1000);
@@ -119,8 +120,8 @@ public partial class ServerSessionsViewModel : ObservableObject
                             // Players are added once per id and never removed, so the list keeps
                             // everyone seen during polling.
                             if (PlayerList.FirstOrDefault(x => x.PlayerId == playerId) == null)
-                                PlayerList.Add(
-                                    new SessionsPlayerViewModel(playerName, playerId));
+                                Dispatcher.UIThread.Invoke(() => PlayerList.Add(
+                                    new SessionsPlayerViewModel(playerName, playerId)));
                         }
                     }
                 }
@@ -132,7 +133,7 @@ public partial class ServerSessionsViewModel : ObservableObject
                 ViewModel.DialogManager.CreateDialog().WithContent($"Session接口异常\n{e}")
                     .WithActionButton("取消", x =>
                     {
-                    }).TryShow();
+                    }, true).TryShow();
             }
         }
     }
