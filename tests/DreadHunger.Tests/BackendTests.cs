@@ -9,42 +9,47 @@ using Xunit;
 namespace DreadHunger.Tests;
 
 /// <summary>
-/// Starts the server stand-in (stubs/Backend, built with the solution) on free loopback ports, in its test mode, and
+/// Starts the server stand-in (stubs/Backend, built with the tests) on free loopback ports, in its test mode, and
 /// points the program's HttpService at it.
 /// </summary>
-public sealed class BackendFixture : IDisposable
+public class BackendFixture : IDisposable
 {
-    public string Root { get; }
+    public static string Root { get; } = FindRoot();
     public string Address { get; }
+    /// <summary>The port of the game's lobby route (HTTPS).</summary>
+    public int HttpsPort { get; } = FreePort();
     private readonly Process _server;
 
-    public BackendFixture()
+    public BackendFixture() : this("") { }
+
+    /// <param name="arguments">further options of the stand-in, such as --data or --version</param>
+    protected BackendFixture(string arguments)
     {
-        var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(dir.FullName, "DreadHunger.sln"))) dir = dir.Parent!;
-        Root = dir.FullName;
         var port = FreePort();
         var dll = Path.Combine(Root, "stubs", "Backend", "bin", "Debug", "net10.0", "Backend.dll");
-        _server = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --port {port} --https-port {FreePort()} --test")
+        _server = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --port {port} --https-port {HttpsPort} --test {arguments}")
         {
             RedirectStandardOutput = true,
             RedirectStandardError = true,
         })!;
         Address = $"http://127.0.0.1:{port}/";
-        for (var i = 0; i < 100; i++)
-        {
-            try
+        foreach (var listening in new[] { port, HttpsPort })
+            SpinWait.SpinUntil(() =>
             {
-                using var client = new TcpClient();
-                client.Connect(IPAddress.Loopback, port);
-                break;
-            }
-            catch (SocketException)
-            {
-                Thread.Sleep(200);
-            }
-        }
+                try { new TcpClient("127.0.0.1", listening).Dispose(); return true; }
+                catch (SocketException) { Thread.Sleep(200); return false; }
+            }, 20000);
         Environment.SetEnvironmentVariable(HttpService.ServerVariable, Address);
+    }
+
+    /// <summary>Another server stand-in, started with the given options.</summary>
+    public static BackendFixture Start(string arguments) => new(arguments);
+
+    private static string FindRoot()
+    {
+        var dir = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(dir.FullName, "DreadHunger.sln"))) dir = dir.Parent!;
+        return dir.FullName;
     }
 
     public static int FreePort()
@@ -56,7 +61,7 @@ public sealed class BackendFixture : IDisposable
         return port;
     }
 
-    public void Dispose()
+    public virtual void Dispose()
     {
         _server.Kill();
         _server.WaitForExit();
@@ -77,7 +82,7 @@ public class BackendTests : IClassFixture<BackendFixture>
     [Fact]
     public void MapListHoldsTheDataFileEntries()
     {
-        using var data = JsonDocument.Parse(File.ReadAllText(Path.Combine(_backend.Root, "stubs", "Backend", "data", "maps.json")));
+        using var data = JsonDocument.Parse(File.ReadAllText(Path.Combine(BackendFixture.Root, "stubs", "Backend", "data", "maps.json")));
 
         Assert.True(HttpService.GetMapList(ChannelOwner.Cui, out var maps));
 

@@ -22,37 +22,21 @@ using Xunit;
 namespace DreadHunger.Tests;
 
 /// <summary>The server stand-in on a private copy of its data files; a test may rewrite one (each request reads it).</summary>
-public sealed class OwnDataBackend : IDisposable
+public sealed class OwnDataBackend : BackendFixture
 {
-    public string Data { get; } = Directory.CreateTempSubdirectory("dh-servers-").FullName;
-    public string Address { get; }
-    private readonly Process _server;
+    public string Data { get; }
 
-    public OwnDataBackend()
+    public OwnDataBackend() : this(CopyData()) { }
+
+    private OwnDataBackend(string data) : base($"--data \"{data}\"") => Data = data;
+
+    private static string CopyData()
     {
-        var root = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(root.FullName, "DreadHunger.sln"))) root = root.Parent!;
-        var source = Path.Combine(root.FullName, "stubs", "Backend", "data");
-        foreach (var file in Directory.GetFiles(source)) File.Copy(file, Path.Combine(Data, Path.GetFileName(file)));
-        Directory.CreateSymbolicLink(Path.Combine(Data, "files"), Path.Combine(source, "files"));
-        var port = BackendFixture.FreePort();
-        var dll = Path.Combine(root.FullName, "stubs", "Backend", "bin", "Debug", "net10.0", "Backend.dll");
-        _server = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --port {port} --https-port {BackendFixture.FreePort()} --data \"{Data}\"")
-        { RedirectStandardOutput = true, RedirectStandardError = true })!;
-        Address = $"http://127.0.0.1:{port}/";
-        for (var i = 0; i < 100; i++)
-        {
-            try
-            {
-                using var client = new TcpClient();
-                client.Connect(IPAddress.Loopback, port);
-                break;
-            }
-            catch (SocketException)
-            {
-                Thread.Sleep(200);
-            }
-        }
+        var data = Directory.CreateTempSubdirectory("dh-servers-").FullName;
+        var source = Path.Combine(Root, "stubs", "Backend", "data");
+        foreach (var file in Directory.GetFiles(source)) File.Copy(file, Path.Combine(data, Path.GetFileName(file)));
+        Directory.CreateSymbolicLink(Path.Combine(data, "files"), Path.Combine(source, "files"));
+        return data;
     }
 
     /// <summary>Rewrites a data file for the action's length.</summary>
@@ -65,10 +49,9 @@ public sealed class OwnDataBackend : IDisposable
         finally { File.WriteAllText(path, saved); }
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
-        _server.Kill();
-        _server.WaitForExit();
+        base.Dispose();
         Directory.Delete(Path.Combine(Data, "files"));
         Directory.Delete(Data, true);
     }

@@ -17,65 +17,22 @@ using Xunit;
 
 namespace DreadHunger.Tests;
 
-/// <summary>The server stand-in on free ports whose HTTPS port (the game's lobby route) is known.</summary>
-public sealed class LobbyServerFixture : IDisposable
-{
-    public int HttpsPort { get; } = BackendFixture.FreePort();
-    public string Address { get; }
-    private readonly Process _server;
-
-    public LobbyServerFixture()
-    {
-        var port = BackendFixture.FreePort();
-        var dll = Path.Combine(FilterRoomTests.Root, "stubs", "Backend", "bin", "Debug", "net10.0", "Backend.dll");
-        _server = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --port {port} --https-port {HttpsPort}") { RedirectStandardOutput = true })!;
-        for (var i = 0; i < 100; i++)
-        {
-            try
-            {
-                using var client = new TcpClient();
-                client.Connect(IPAddress.Loopback, HttpsPort);
-                break;
-            }
-            catch (SocketException)
-            {
-                Thread.Sleep(200);
-            }
-        }
-        Address = $"http://127.0.0.1:{port}/";
-    }
-
-    public void Dispose()
-    {
-        _server.Kill();
-        _server.WaitForExit();
-    }
-}
-
 /// <summary>房间加速: keywords, the lobby-filter proxy, the room and player lists, the network repair.</summary>
-public class FilterRoomTests : IClassFixture<LobbyServerFixture>
+public class FilterRoomTests : IClassFixture<BackendFixture>
 {
-    internal static readonly string Root = FindRoot();
     private const string InternetSettings = @"Software\Microsoft\Windows\CurrentVersion\Internet Settings";
-    private readonly LobbyServerFixture _server;
+    private readonly BackendFixture _server;
 
-    public FilterRoomTests(LobbyServerFixture server)
+    public FilterRoomTests(BackendFixture server)
     {
         _server = server;
         Environment.SetEnvironmentVariable(HttpService.ServerVariable, server.Address);
     }
 
-    private static string FindRoot()
-    {
-        var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(dir.FullName, "DreadHunger.sln"))) dir = dir.Parent!;
-        return dir.FullName;
-    }
-
     /// <summary>The game stand-in, running until disposed.</summary>
     internal static Process StartGame()
     {
-        var game = Process.Start(new ProcessStartInfo(Path.Combine(Root, "stubs", "Game", "Shipping", "bin", "Debug", "net10.0", "DreadHunger-Win64-Shipping"))
+        var game = Process.Start(new ProcessStartInfo(Path.Combine(BackendFixture.Root, "stubs", "Game", "Shipping", "bin", "Debug", "net10.0", "DreadHunger-Win64-Shipping"))
         { RedirectStandardOutput = true })!;
         game.StandardOutput.ReadLine();
         return game;

@@ -79,7 +79,7 @@ public class MainWindowTests : IClassFixture<BackendFixture>
             File.WriteAllText(Path.Combine(logs, "new.log"), "");
             var saved = new ConfigModel(ChannelOwner.Cui, "2.4");
             File.WriteAllText(saved.CardFile, "ABCDE12345".EncryptString());
-            var announcement = File.ReadAllText(Path.Combine(_backend.Root, "stubs", "Backend", "data", "announcement.txt")).Trim();
+            var announcement = File.ReadAllText(Path.Combine(BackendFixture.Root, "stubs", "Backend", "data", "announcement.txt")).Trim();
 
             var (window, vm, config, _) = Open();
 
@@ -96,15 +96,10 @@ public class MainWindowTests : IClassFixture<BackendFixture>
     public void AnotherServerVersionFetchesTheUpdaterAndStartsItWithTheUpdateInformation()
     {
         var work = Directory.CreateTempSubdirectory("dh-update").FullName;
-        var port = BackendFixture.FreePort();
-        var dll = Path.Combine(_backend.Root, "stubs", "Backend", "bin", "Debug", "net10.0", "Backend.dll");
-        using var server = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --port {port} --https-port {BackendFixture.FreePort()} --version 9.9")
-        { RedirectStandardOutput = true, RedirectStandardError = true })!;
+        var server = BackendFixture.Start("--version 9.9");
         Environment.SetEnvironmentVariable("DH_STAND_IN_DIR", work);
-        Environment.SetEnvironmentVariable(HttpService.ServerVariable, $"http://127.0.0.1:{port}/");
         try
         {
-            Assert.True(SpinWait.SpinUntil(() => { try { new TcpClient("127.0.0.1", port).Dispose(); return true; } catch (SocketException) { return false; } }, 20000));
             TestApp.Run(() =>
             {
                 File.Delete(new ConfigModel(ChannelOwner.Cui, "2.4").UpdateFile);
@@ -128,7 +123,7 @@ public class MainWindowTests : IClassFixture<BackendFixture>
         }
         finally
         {
-            server.Kill();
+            server.Dispose();
             Environment.SetEnvironmentVariable("DH_STAND_IN_DIR", null);
             Environment.SetEnvironmentVariable(HttpService.ServerVariable, _backend.Address);
         }

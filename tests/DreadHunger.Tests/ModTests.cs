@@ -44,7 +44,7 @@ public class ModTests : IClassFixture<BackendFixture>, IDisposable
     private string Place(string folder, string pak, bool stale = false)
     {
         Directory.CreateDirectory(folder);
-        var served = Path.Combine(_backend.Root, "stubs", "Backend", "data", "files", "mods");
+        var served = Path.Combine(BackendFixture.Root, "stubs", "Backend", "data", "files", "mods");
         File.WriteAllText(Path.Combine(folder, pak), stale ? "an older pak" : File.ReadAllText(Path.Combine(served, pak)));
         File.Copy(Path.Combine(served, Path.ChangeExtension(pak, ".sig")), Path.Combine(folder, Path.ChangeExtension(pak, ".sig")), true);
         return Path.Combine(folder, pak);
@@ -280,7 +280,7 @@ public class ModTests : IClassFixture<BackendFixture>, IDisposable
         var path = Environment.GetEnvironmentVariable("PATH");
         var work = Path.Combine(TestApp.Home, "opener-" + Guid.NewGuid().ToString("N")[..8]);
         Directory.CreateDirectory(work);
-        Environment.SetEnvironmentVariable("PATH", Path.Combine(_backend.Root, "stubs", "Game", "opener") + ":" + path);
+        Environment.SetEnvironmentVariable("PATH", Path.Combine(BackendFixture.Root, "stubs", "Game", "opener") + ":" + path);
         Environment.SetEnvironmentVariable("DH_STAND_IN_DIR", work);
         try
         {

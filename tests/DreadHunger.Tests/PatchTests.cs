@@ -29,7 +29,7 @@ public class PatchTests : IClassFixture<BackendFixture>, IDisposable
         if (installed)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(script)!);
-            File.Copy(Path.Combine(_backend.Root, "stubs", "Backend", "data", "files", "patches", "sample_patch.js"), script);
+            File.Copy(Path.Combine(BackendFixture.Root, "stubs", "Backend", "data", "files", "patches", "sample_patch.js"), script);
         }
         var (_, services) = TestApp.Build();
         var toasts = ModTests.Toasts(services);
@@ -72,7 +72,7 @@ public class PatchTests : IClassFixture<BackendFixture>, IDisposable
     [Fact]
     public void InstallWhileTheGameRunsAsksToCloseIt()
     {
-        var game = Process.Start(Path.Combine(_backend.Root, "stubs", "Game", "Shipping", "bin", "Debug", "net10.0", "DreadHunger-Win64-Shipping"))!;
+        var game = Process.Start(Path.Combine(BackendFixture.Root, "stubs", "Game", "Shipping", "bin", "Debug", "net10.0", "DreadHunger-Win64-Shipping"))!;
         try
         {
             TestApp.Run(() =>
