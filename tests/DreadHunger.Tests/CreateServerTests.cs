@@ -8,8 +8,6 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Headless;
-using Avalonia.Input;
-using Avalonia.Threading;
 using Avalonia.VisualTree;
 using DreadHunger.Models;
 using DreadHunger.Services;
@@ -75,17 +73,7 @@ public class CreateServerTests : IClassFixture<OwnDataBackend>
 
     internal static Button Button(Window window, string text) => Find<Button>(window, x => Equals(x.Content, text));
 
-    /// <summary>A left click in the middle of the control, as the mouse gives it.</summary>
-    internal static void Click(Window window, Control control)
-    {
-        window.UpdateLayout();
-        var point = control.TranslatePoint(new Point(control.Bounds.Width / 2, control.Bounds.Height / 2), window)!.Value;
-        window.MouseDown(point, MouseButton.Left);
-        window.MouseUp(point, MouseButton.Left);
-        Dispatcher.UIThread.RunJobs();
-    }
-
-    internal static void Click(Window window, string text) => Click(window, Button(window, text));
+    internal static void Click(Window window, string text) => TestApp.Click(window, Button(window, text));
 
     /// <summary>
     /// The main window on 创建服务器 once the form shows its modes (after the default choice unless a last choice is

@@ -5,7 +5,6 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless;
-using Avalonia.Input;
 using Avalonia.Input.Platform;
 using Avalonia.Styling;
 using Avalonia.VisualTree;
@@ -43,21 +42,13 @@ public class MainWindowTests : IClassFixture<BackendFixture>
         return (window, vm, services.GetRequiredService<ConfigManager>().GetConfig(), toasts);
     }
 
-    /// <summary>Clicks the control with the mouse, at its centre.</summary>
-    internal static void Press(Window window, Control control)
-    {
-        var point = control.TranslatePoint(new Point(control.Bounds.Width / 2, control.Bounds.Height / 2), window)!.Value;
-        window.MouseDown(point, MouseButton.Left);
-        window.MouseUp(point, MouseButton.Left);
-    }
-
     /// <summary>Clicks the button of the dialog on screen that reads the given text.</summary>
     internal static void ClickDialogButton(Window window, string text)
     {
         Button? button = null;
         Assert.True(TestApp.Until(() => (button = window.GetVisualDescendants().OfType<SukiDialogHost>().SelectMany(x => x.GetVisualDescendants())
             .OfType<Button>().FirstOrDefault(x => x.Content as string == text && x.IsEffectivelyVisible && x.Bounds.Width > 0)) != null));
-        Press(window, button!);
+        TestApp.Click(window, button!);
         TestApp.Until(() => false, 50);
     }
 
@@ -191,7 +182,7 @@ public class MainWindowTests : IClassFixture<BackendFixture>
                 Assert.Equal(page.Icon, card.GetVisualDescendants().OfType<Material.Icons.Avalonia.MaterialIcon>().Single().Kind);
             }
 
-            Press(window, cards.Single(x => ((PageIntroduceViewModel)x.DataContext!).PageBase is ChatViewModel));
+            TestApp.Click(window, cards.Single(x => ((PageIntroduceViewModel)x.DataContext!).PageBase is ChatViewModel));
 
             Assert.IsType<ChatViewModel>(vm.ActivePage);
             window.Close();

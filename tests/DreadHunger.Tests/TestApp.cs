@@ -1,7 +1,9 @@
 using System.Runtime.CompilerServices;
 using Avalonia;
+using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless;
+using Avalonia.Input;
 using Avalonia.Threading;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -45,6 +47,16 @@ public static class TestApp
         services.AddSingleton<IClassicDesktopStyleApplicationLifetime>(new ClassicDesktopStyleApplicationLifetime());
         var views = App.ConfigureViews(services);
         return (views, App.ConfigureServices(services));
+    }
+
+    /// <summary>On the UI thread: a left click in the middle of the control, as the mouse gives it.</summary>
+    public static void Click(Window window, Control control)
+    {
+        window.UpdateLayout();
+        var point = control.TranslatePoint(new Point(control.Bounds.Width / 2, control.Bounds.Height / 2), window)!.Value;
+        window.MouseDown(point, MouseButton.Left);
+        window.MouseUp(point, MouseButton.Left);
+        Dispatcher.UIThread.RunJobs();
     }
 
     /// <summary>On the UI thread: runs queued UI work until the condition holds or the time is up.</summary>
