@@ -33,7 +33,7 @@ while (exec 3<>"/dev/tcp/127.0.0.1/$port") 2>/dev/null || (exec 3<>"/dev/tcp/127
   port=$((port + 2))
 done
 dotnet "$root/stubs/Backend/$out/Backend.dll" --port "$port" --https-port "$((port + 1))" \
-  --cert "$work/server-cert.pem" ${DH_SERVER_VERSION:+--version "$DH_SERVER_VERSION"} &
+  ${DH_SERVER_VERSION:+--version "$DH_SERVER_VERSION"} &
 pids+=($!)
 for _ in $(seq 60); do
   (exec 3<>"/dev/tcp/127.0.0.1/$port") 2>/dev/null && break

@@ -1,4 +1,7 @@
 using System.Collections.Generic;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+using System.Text.Json.Serialization.Metadata;
 
 namespace DreadHunger.Models
 {
@@ -22,5 +25,34 @@ namespace DreadHunger.Models
         public string Stop_room_api { get; set; }
         public string Gm_console_url { get; set; }
         public string Restart_room_api { get; set; }
+    }
+
+    /// <summary>
+    /// Underscored names bind to JSON keys by name unless options or attributes map them, so renaming
+    /// breaks binding.
+    /// </summary>
+    public class ServerAlive
+    {
+        /// <summary>
+        /// Absent keys leave Code at 0 and strings null.
+        /// </summary>
+        public int Code { get; set; }
+        public string Message { get; set; }
+        public string Server_ip { get; set; }
+        public int Room_id { get; set; }
+        public string Region { get; set; }
+        public string Map { get; set; }
+        public string Dhs_log_download { get; set; }
+        public string Dhs_log_preview { get; set; }
+        public string Stop_room_api { get; set; }
+        public string Gm_console_url { get; set; }
+        public string Restart_room_api { get; set; }
+    }
+
+    [JsonSerializable(typeof(CreateServerResponse))]
+    [JsonSerializable(typeof(Data))]
+    [JsonSerializable(typeof(int))]
+    public partial class CreateServerResponseContext : JsonSerializerContext
+    {
     }
 }

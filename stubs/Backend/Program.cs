@@ -1,7 +1,6 @@
 // Stand-in for the program's own server (its real host can't be had): answers every route that the program's
 // HttpService and UrlService call, from the files under data/ (see data/README.md).
-//   dotnet Backend.dll --port 5080 [--https-port 5081] [--version 2.4] [--test] [--data DIR] [--dhc DIR]
-//                      [--updater FILE] [--cert FILE]
+//   dotnet Backend.dll --port 5080 [--https-port 5081] [--version 2.4] [--test] [--data DIR]
 // Licence calls (anything that carries a card key) are always refused; billing answers unpaid, and only with --test
 // may a test mark an order paid (the key it yields is refused all the same). Chat is kept in memory.
 // The game's lobby-filter query is answered over HTTPS on --https-port with a self-signed certificate made at start.
@@ -28,12 +27,11 @@ var version = config.GetValueOrDefault("version");
 var testMode = config.ContainsKey("test");
 var dataDir = Path.GetFullPath(config.GetValueOrDefault("data") ?? Path.Combine(AppContext.BaseDirectory, "data"));
 var standInRoot = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", ".."));
-var dhcDir = config.GetValueOrDefault("dhc") ?? Path.Combine(standInRoot, "Game", "Dhc", "bin", "Debug", "net10.0");
-var updaterFile = config.GetValueOrDefault("updater") ?? Path.Combine(standInRoot, "Game", "update.sh");
+var dhcDir = Path.Combine(standInRoot, "Game", "Dhc", "bin", "Debug", "net10.0");
+var updaterFile = Path.Combine(standInRoot, "Game", "update.sh");
 var baseUrl = $"http://127.0.0.1:{port}/";
 
 var certificate = MakeCertificate();
-if (config.GetValueOrDefault("cert") is { } certFile) File.WriteAllText(certFile, certificate.ExportCertificatePem());
 
 builder.Logging.SetMinimumLevel(LogLevel.Warning);
 builder.WebHost.ConfigureKestrel(k =>
@@ -95,7 +93,7 @@ app.MapPost("/api/billing/order", (JsonElement body) =>
     if (cards["PayChannelList"]!.AsArray().All(x => (int)x!["Id"]! != payId)) return Reply(1, "支付通道不存在");
     if (string.IsNullOrWhiteSpace(Str(body, "Contact"))) return Reply(1, "请填写联系方式");
     var number = $"{DateTime.Now:yyyyMMddHHmmss}{Interlocked.Increment(ref orderCount):D4}";
-    orders[number] = new Order();
+    orders[number] = new Order { Contact = Str(body, "Contact")!.Trim() };
     var pay = new { RequestTime = DateTimeOffset.Now.ToUnixTimeMilliseconds(), Out_trade_no = number, PayGateway = $"{baseUrl}pay/{number}" };
     return Reply(0, JsonSerializer.Serialize(pay, json));
 });
@@ -105,7 +103,15 @@ app.MapPost("/api/billing/order/status", (JsonElement body) =>
     var state = new { TradeStatus = true, OrderStatus = order.Key is not null, Card = order.Key, Message = order.Key is null ? "订单未支付" : "支付成功" };
     return Reply(0, JsonSerializer.Serialize(state, json));
 });
-app.MapPost("/api/billing/sold", () => Reply(1, "未查询到已售卡密"));
+// The 自助提卡 lookup: an order is found by any two of its contact, its order number and its payment's trade number.
+app.MapPost("/api/billing/sold", (JsonElement body) =>
+{
+    var numbers = new[] { Str(body, "Out_trade_no")?.Trim(), Str(body, "PayChannelNo")?.Trim() };
+    var contact = Str(body, "Contact")?.Trim();
+    var order = orders.Where(x => (contact == x.Value.Contact ? 1 : 0) + (numbers.Contains(x.Key) ? 1 : 0)
+        + (x.Value.TradeNo is not null && numbers.Contains(x.Value.TradeNo) ? 1 : 0) >= 2).Select(x => x.Value).FirstOrDefault();
+    return order is null ? Reply(1, "未查询到已售卡密") : order.Key is null ? Reply(1, "订单未支付") : Reply(0, order.Key);
+});
 app.MapGet("/pay/{number}", (string number) =>
     Results.Text(orders.ContainsKey(number) ? $"订单 {number}：未支付（支付服务的替身，不收款）" : "订单不存在"));
 if (testMode)
@@ -115,6 +121,7 @@ if (testMode)
     {
         if (!orders.TryGetValue(number, out var order)) return Reply(1, "订单不存在");
         order.Key ??= Convert.ToHexString(RandomNumberGenerator.GetBytes(10));
+        order.TradeNo ??= "T" + Convert.ToHexString(RandomNumberGenerator.GetBytes(8));
         return Reply(0, order.Key);
     });
 }
@@ -236,7 +243,10 @@ static int Int(JsonElement body, string name) =>
 
 class Order
 {
+    public string? Contact;
     public string? Key;
+    /// <summary>The payment's trade number, given once the order is paid.</summary>
+    public string? TradeNo;
 }
 
 record ChatLine(int Id, string Nickname, string Message, DateTime DateTime);
