@@ -60,8 +60,9 @@ public partial class ModManualManageWindow : SukiWindow
                         File.Copy(file.Path.LocalPath, gameModfile, true);
                         File.Copy(sigFile, gameSigfile, true);
                         FluentSukiToastBuilder.WithContent(FluentSukiToastBuilder.WithTitle(FluentSukiToastBuilder.CreateSimpleInfoToast(viewModel.ToastManager), "通知"), Path.GetFileNameWithoutExtension(file.Name) +"安装成功").Queue();
-                        viewModel.ModList.Add(new ModManualInfoViewModel(viewModel, gameModfile,
-                            true, viewModel.ConfigManager.GetConfig().Theme.WindowWidth * 0.8));
+                        if (viewModel.ModList.All(x => x.PakPath != gameModfile))
+                            viewModel.ModList.Add(new ModManualInfoViewModel(viewModel, gameModfile,
+                                true, viewModel.ConfigManager.GetConfig().Theme.WindowWidth * 0.8));
                         viewModel.FlushModList();
                     }
                     catch (Exception ex)

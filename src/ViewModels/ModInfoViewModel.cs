@@ -417,15 +417,20 @@ public partial class ModInfoViewModel : ObservableObject
         {
             IsBackground = true
         };
+        _unInstallTask = task;
         task.Start();
     }
+
+    /// <summary>The last uninstall's thread, which an update waits for before it installs.</summary>
+    private Thread? _unInstallTask;
 
     //更新
     [RelayCommand]
     public void Update(ModInfoViewModel modInfoViewModel)
     {
-        // Each call starts its own background thread and returns without waiting for it.
+        // The uninstall finishes before the install starts, so it can't delete the new files.
         UnInstall(modInfoViewModel);
+        _unInstallTask?.Join();
         Install(modInfoViewModel);
     }
     #endregion

@@ -331,18 +331,20 @@ namespace DreadHunger.ViewModels
             { IsBackground = true };
             thread.Start();
         }
-        // One refresh at a time: the start-up refresh and the page's Loaded refresh would otherwise both fill the list.
+        // One refresh at a time, the list changed on the UI thread: the start-up refresh and the page's Loaded refresh
+        // would otherwise both fill it.
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public void FlushPatch(bool IsFirst)
         {
             if (PatchInfoViewModels.FirstOrDefault(x=>x.IsDownload)==null)
             {
-                PatchInfoViewModels.Clear();
+                Avalonia.Threading.Dispatcher.UIThread.Invoke(() => PatchInfoViewModels.Clear());
                 if (HttpService.GetPatchList(ConfigManager.GetConfig().Owner, out List<PatchContent>? patchContents))
                 {
                     foreach (PatchContent c in patchContents)
                     {
-                        PatchInfoViewModels.Add(new PatchInfoViewModel(IsFirst, c, this, SukiToastManager, SukiDialogManager, ConfigManager, NavigationService));
+                        var patch = new PatchInfoViewModel(IsFirst, c, this, SukiToastManager, SukiDialogManager, ConfigManager, NavigationService);
+                        Avalonia.Threading.Dispatcher.UIThread.Invoke(() => PatchInfoViewModels.Add(patch));
                     }
                 }
             }

@@ -242,6 +242,7 @@ public class ModTests : IClassFixture<BackendFixture>, IDisposable
 
             Assert.True(TestApp.Until(() => toasts.Contains("示例武器皮肤安装成功"), 15000));
             Assert.Equal(card.Mod.ModPakMd5, UtilityTools.CalculateMD5Checksum(pak));
+            Assert.True(File.Exists(Path.ChangeExtension(pak, ".sig")));
             Assert.True(card is { IsInstalled: true, IsNeedUpdate: false });
         });
     }
@@ -321,6 +322,7 @@ public class ModTests : IClassFixture<BackendFixture>, IDisposable
 
             Drop(window, lone);
             Assert.Equal("没找到对应的Lone_P.sig文件", Assert.Single(toasts));
+            Drop(window, dropped);
             Drop(window, dropped);
             Assert.Equal("SampleUi_P安装成功", toasts.Last());
 

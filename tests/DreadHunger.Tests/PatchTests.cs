@@ -1,4 +1,6 @@
 using System.Diagnostics;
+using Avalonia.Controls;
+using Avalonia.VisualTree;
 using DreadHunger.Models;
 using DreadHunger.Services;
 using DreadHunger.Utilities;
@@ -31,15 +33,21 @@ public class PatchTests : IClassFixture<BackendFixture>, IDisposable
             Directory.CreateDirectory(Path.GetDirectoryName(script)!);
             File.Copy(Path.Combine(BackendFixture.Root, "stubs", "Backend", "data", "files", "patches", "sample_patch.js"), script);
         }
-        var (_, services) = TestApp.Build();
+        var (views, services) = TestApp.Build();
+        Avalonia.Application.Current!.DataTemplates.Add(new ViewLocator(views));
         var toasts = ModTests.Toasts(services);
         var page = services.GetRequiredService<PatchManageViewModel>();
+        // The page opened at once, as the start-up jump opens it: both refreshes fill it, one card a patch.
+        var window = new Window { Content = new PatchManageView { DataContext = page } };
+        window.Show();
         PatchInfoViewModel? card = null;
         Assert.True(TestApp.Until(() =>
         {
-            lock (page) card = page.PatchInfoViewModels.SingleOrDefault();
+            card = page.PatchInfoViewModels.SingleOrDefault();
             return card is { Name: "示例补丁" } && card.IsInstalled == installed;
         }));
+        TestApp.Until(() => false, 500);
+        Assert.Single(window.GetVisualDescendants().OfType<PatchInfoView>());
         return (card!, toasts, script);
     }
 
