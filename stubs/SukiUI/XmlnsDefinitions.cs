@@ -2,11 +2,5 @@
 // Maps the SukiUI XML namespace onto the stand-in's CLR namespaces.
 using Avalonia.Metadata;
 
-[assembly: XmlnsDefinition("https://github.com/kikipoulet/SukiUI", "SukiUI")]
 [assembly: XmlnsDefinition("https://github.com/kikipoulet/SukiUI", "SukiUI.Controls")]
 [assembly: XmlnsDefinition("https://github.com/kikipoulet/SukiUI", "SukiUI.Theme")]
-[assembly: XmlnsDefinition("https://github.com/kikipoulet/SukiUI", "SukiUI.Dialogs")]
-[assembly: XmlnsDefinition("https://github.com/kikipoulet/SukiUI", "SukiUI.Toasts")]
-[assembly: XmlnsDefinition("https://github.com/kikipoulet/SukiUI", "SukiUI.Models")]
-[assembly: XmlnsDefinition("https://github.com/kikipoulet/SukiUI", "SukiUI.Enums")]
-[assembly: XmlnsPrefix("https://github.com/kikipoulet/SukiUI", "suki")]

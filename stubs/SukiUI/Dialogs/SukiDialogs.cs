@@ -142,7 +142,7 @@ public class SukiDialogBuilder
         return this;
     }
 
-    public SukiDialogBuilder WithActionButton(object? content, Action<ISukiDialog> onClicked, bool dismissOnClick = false)
+    public SukiDialogBuilder WithActionButton(object? content, Action<ISukiDialog> onClicked, bool dismissOnClick)
     {
         Dialog.ActionButtons.Add(new SukiDialogAction(content, onClicked, dismissOnClick));
         return this;
@@ -172,12 +172,10 @@ public class SukiDialogBuilder
 public static class FluentSukiDialogBuilder
 {
     public static SukiDialogBuilder CreateDialog(this ISukiDialogManager manager) => manager.CreateDialog();
-    public static SukiDialogBuilder WithTitle(this SukiDialogBuilder builder, string title) => builder.WithTitle(title);
     public static SukiDialogBuilder WithContent(this SukiDialogBuilder builder, object? content) => builder.WithContent(content);
     public static SukiDialogBuilder WithViewModel(this SukiDialogBuilder builder, Func<ISukiDialog, object> viewModelFactory) => builder.WithViewModel(viewModelFactory);
-    public static SukiDialogBuilder WithActionButton(this SukiDialogBuilder builder, object? content, Action<ISukiDialog> onClicked, bool dismissOnClick = false) =>
+    public static SukiDialogBuilder WithActionButton(this SukiDialogBuilder builder, object? content, Action<ISukiDialog> onClicked, bool dismissOnClick) =>
         builder.WithActionButton(content, onClicked, dismissOnClick);
     public static SukiDialogBuilder.DismissDialog Dismiss(this SukiDialogBuilder builder) => builder.Dismiss();
     public static SukiDialogBuilder ByClickingBackground(this SukiDialogBuilder.DismissDialog dismiss) => dismiss.ByClickingBackground();
-    public static bool TryShow(this SukiDialogBuilder builder) => builder.TryShow();
 }

@@ -5,7 +5,5 @@ namespace SukiUI.Enums;
 public enum SukiColor
 {
     Orange,
-    Red,
-    Green,
     Blue,
 }

@@ -12,14 +12,10 @@ public class SukiColorTheme
         Primary = primary;
         Accent = accent;
         PrimaryBrush = new SolidColorBrush(primary);
-        AccentBrush = new SolidColorBrush(accent);
     }
 
     public string DisplayName { get; }
     public Color Primary { get; }
     public Color Accent { get; }
     public IBrush PrimaryBrush { get; }
-    public IBrush AccentBrush { get; }
-
-    public override string ToString() => DisplayName;
 }

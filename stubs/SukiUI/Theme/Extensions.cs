@@ -23,7 +23,6 @@ public static class ButtonExtensions
         ShowProgressProperty.Changed.AddClassHandler<Button>((button, e) => Update(button, e.GetNewValue<bool>()));
     }
 
-    public static bool GetShowProgress(Button button) => button.GetValue(ShowProgressProperty);
     public static void SetShowProgress(Button button, bool value) => button.SetValue(ShowProgressProperty, value);
 
     private static void Update(Button button, bool show)
@@ -94,9 +93,7 @@ public static class TextBoxExtensions
         });
     }
 
-    public static string? GetPrefix(TextBox box) => box.GetValue(PrefixProperty);
     public static void SetPrefix(TextBox box, string? value) => box.SetValue(PrefixProperty, value);
-    public static bool GetAddDeleteButton(TextBox box) => box.GetValue(AddDeleteButtonProperty);
     public static void SetAddDeleteButton(TextBox box, bool value) => box.SetValue(AddDeleteButtonProperty, value);
 }
 

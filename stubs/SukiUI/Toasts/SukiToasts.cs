@@ -33,8 +33,6 @@ public interface ISukiToastManager
     IReadOnlyList<ISukiToast> Toasts { get; }
     void Queue(ISukiToast toast);
     void Dismiss(ISukiToast toast);
-    void DismissAll();
-    SukiToastBuilder CreateToast();
     SukiToastBuilder CreateSimpleInfoToast();
 }
 
@@ -46,8 +44,6 @@ public class SukiToastManager : ISukiToastManager
     public event EventHandler<ISukiToast>? ToastDismissed;
 
     public IReadOnlyList<ISukiToast> Toasts => _toasts;
-
-    public SukiToastBuilder CreateToast() => new(this);
 
     /// <summary>A toast that goes away after 3 seconds or when clicked.</summary>
     public SukiToastBuilder CreateSimpleInfoToast()
@@ -71,12 +67,6 @@ public class SukiToastManager : ISukiToastManager
     {
         if (_toasts.Remove(toast))
             ToastDismissed?.Invoke(this, toast);
-    });
-
-    public void DismissAll() => OnUiThread(() =>
-    {
-        foreach (var toast in _toasts.ToList())
-            Dismiss(toast);
     });
 
     private static void OnUiThread(Action action)
@@ -131,10 +121,7 @@ public class SukiToastBuilder
 /// <summary>The builder steps, usable as extension methods or as plain static calls.</summary>
 public static class FluentSukiToastBuilder
 {
-    public static SukiToastBuilder CreateToast(this ISukiToastManager manager) => manager.CreateToast();
     public static SukiToastBuilder CreateSimpleInfoToast(this ISukiToastManager manager) => manager.CreateSimpleInfoToast();
     public static SukiToastBuilder WithTitle(this SukiToastBuilder builder, string title) => builder.WithTitle(title);
     public static SukiToastBuilder WithContent(this SukiToastBuilder builder, object? content) => builder.WithContent(content);
-    public static SukiToastBuilder Delay(this SukiToastBuilder builder, TimeSpan delay, Action<ISukiToast> action) => builder.Delay(delay, action);
-    public static ISukiToast Queue(this SukiToastBuilder builder) => builder.Queue();
 }
