@@ -46,8 +46,12 @@ game="$work/game"
 export DH_GAME_DIR=$game
 shipping="$game/DreadHunger/Binaries/Win64"
 mkdir -p "$shipping" "$game/DreadHunger/Content/Paks"
-cp -r "$root/stubs/Game/Shipping/$out/." "$shipping/"
-[ -f "$shipping/DreadHunger-Win64-Shipping.exe" ] || cp "$shipping/DreadHunger-Win64-Shipping" "$shipping/DreadHunger-Win64-Shipping.exe"
+# The files are replaced, not written over, so a game stand-in still running from an earlier start doesn't stop this one.
+cp -r --remove-destination "$root/stubs/Game/Shipping/$out/." "$shipping/"
+# The .exe the program starts runs the stand-in under the name the program looks for (a copy would run as "….exe").
+rm -f "$shipping/DreadHunger-Win64-Shipping.exe"
+printf '#!/bin/sh\nexec "$(dirname "$0")/DreadHunger-Win64-Shipping" "$@"\n' > "$shipping/DreadHunger-Win64-Shipping.exe"
+chmod +x "$shipping/DreadHunger-Win64-Shipping.exe"
 [ -f "$game/DreadHunger.exe" ] || echo "stand-in for the game's launcher" > "$game/DreadHunger.exe"
 
 # Steam: a process named steam with config/loginusers.vdf beside it.
@@ -56,4 +60,5 @@ pids+=($!)
 
 export PATH="$root/stubs/Game/opener:$PATH"
 echo "server stand-in: $DREADHUNGER_SERVER  game folder: $game  work folder: $work"
-dotnet "$root/src/$out/DreadHunger.dll"
+# The program's own apphost, so the path it hands the updater is the program's.
+"$root/src/$out/DreadHunger"
