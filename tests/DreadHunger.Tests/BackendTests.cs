@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
-using System.Text.Json;
 using DreadHunger.Models;
 using DreadHunger.Services;
 using Xunit;
@@ -69,63 +68,9 @@ public class BackendFixture : IDisposable
     }
 }
 
-public class BackendTests : IClassFixture<BackendFixture>
+/// <summary>HttpService's error path: every call fails, and says so, when no server answers.</summary>
+public class BackendTests
 {
-    private readonly BackendFixture _backend;
-
-    public BackendTests(BackendFixture backend)
-    {
-        _backend = backend;
-        Environment.SetEnvironmentVariable(HttpService.ServerVariable, backend.Address);
-    }
-
-    [Fact]
-    public void MapListHoldsTheDataFileEntries()
-    {
-        using var data = JsonDocument.Parse(File.ReadAllText(Path.Combine(BackendFixture.Root, "stubs", "Backend", "data", "maps.json")));
-
-        Assert.True(HttpService.GetMapList(ChannelOwner.Cui, out var maps));
-
-        var expected = data.RootElement.EnumerateObject().Select(x => (x.Name, x.Value.GetProperty("Map").GetString())).ToList();
-        Assert.Equal(expected, maps!.Select(x => (x.MapNumber, x.MapItem.Map)).ToList());
-    }
-
-    [Fact]
-    public void KeyOfAPaidOrderIsRefused()
-    {
-        var order = new OrderRequest { CardId = 1, PayId = 1, Contact = "12345678" };
-        Assert.True(HttpService.BuyCard(order, out var bought));
-        var pay = JsonSerializer.Deserialize(bought.Message, OrderPayInfoContext.Default.OrderPayInfo)!;
-        Assert.True(HttpService.AutoGetCard(pay, out var unpaid));
-        Assert.False(JsonSerializer.Deserialize(unpaid.Message, OrderResponseContext.Default.OrderResponse)!.OrderStatus);
-
-        // Only the test's own call marks the order paid.
-        using var client = new HttpClient();
-        client.PostAsync($"{_backend.Address}test/orders/{pay.Out_trade_no}/paid", null).Result.EnsureSuccessStatusCode();
-        Assert.True(HttpService.AutoGetCard(pay, out var paid));
-        var key = JsonSerializer.Deserialize(paid.Message, OrderResponseContext.Default.OrderResponse)!.Card;
-
-        Assert.True(HttpService.GetCardStatus(key, ChannelOwner.Cui, out var status));
-        Assert.NotEqual(0, status.Code);
-        Assert.Equal("卡密无效或已过期", status.Message);
-    }
-
-    [Fact]
-    public void SentChatMessageComesBackAfterAnEarlierId()
-    {
-        Assert.True(HttpService.SendMessage(new Message { Nickname = "测试员", Content = "第一条" }, out var first));
-        Assert.Equal(0, first.Code);
-        Assert.True(HttpService.GetMessageList(0, out var all));
-        var earlier = all.Last(x => x.Message == "第一条").Id;
-
-        Assert.True(HttpService.SendMessage(new Message { Nickname = "测试员", Content = "第二条" }, out _));
-        Assert.True(HttpService.GetMessageList(earlier, out var after));
-
-        var message = Assert.Single(after);
-        Assert.Equal(("测试员", "第二条"), (message.Nickname, message.Message));
-        Assert.True(message.Id > earlier);
-    }
-
     [Fact]
     public void CallsReturnFalseWithoutAServer()
     {

@@ -41,28 +41,7 @@ public class CoreTests
     }
 
     [Fact]
-    public void ThemeChoicesAreSavedOnCloseAndReadBack()
-    {
-        TestApp.Run(() =>
-        {
-            var (window, vm, _) = OpenMainWindow();
-            var before = new ConfigModel(ChannelOwner.Cui, "2.4").Theme;
-            var color = vm.ColorList.Last();
-
-            vm.IsLightTheme = !before.IsLight;
-            color.SwitchToColorTheme(color.Color);
-            vm.ChangeSiderBarStatus();
-            vm.ChangeWindowTopMostStatus();
-            window.Close();
-
-            var after = new ConfigModel(ChannelOwner.Cui, "2.4").Theme;
-            Assert.Equal((!before.IsLight, color.Color.DisplayName, !before.IsMenuExpanded, !before.IsTopmost),
-                (after.IsLight, after.Color, after.IsMenuExpanded, after.IsTopmost));
-        });
-    }
-
-    [Fact]
-    public void SavedCardIpListLastChoiceAndNicknameAreReadBack()
+    public void SavedSettingsAreReadBackAtTheNextStart()
     {
         var manager = new ConfigManager(null!);
         var config = manager.GetConfig();
@@ -72,13 +51,30 @@ public class CoreTests
         config.LastChecked = new LastCheckBox { MapName = "峰顶", PlayName = "经典", CheckBoxName = ["模式一"] };
         manager.SaveLastChecked();
         File.WriteAllText(config.NicknameFile, "船长".EncryptString());
+        var game = Path.Combine(TestApp.Home, "read-back-game");
+        var shipping = Path.Combine(game, "DreadHunger", "Binaries", "Win64");
+        config.IsOfflineGame = true;
+        config.SetShippingPath(shipping);
+        config.GameSettingsSaved = new GameSettings { Enable = 1, Maxplayers = new IntSetting { Value = 6 }, Hungerrate = new DoubleSetting { Value = 1.5 } };
+        manager.SaveGameSettings();
+        var time = new DateTime(2024, 5, 6, 7, 8, 9);
+        config.AddOnlineGameHistory(new GameHistory { Time = time, Link = "http://127.0.0.1/room/1" });
+        try
+        {
+            var read = new ConfigModel(ChannelOwner.Cui, "2.4");
 
-        var read = new ConfigModel(ChannelOwner.Cui, "2.4");
-
-        Assert.Equal("ABCDE12345", UtilityTools.DecryptString(File.ReadAllText(read.CardFile)));
-        Assert.Null(read.CardInfo);
-        Assert.Equal(("10.1.2.3", 7777), (read.LocalIpList.Single().IP, read.LocalIpList.Single().Port));
-        Assert.Equal(("峰顶", "经典", "模式一"), (read.LastChecked.MapName, read.LastChecked.PlayName, read.LastChecked.CheckBoxName.Single()));
-        Assert.Equal("船长", read.Nickname);
+            Assert.Equal("ABCDE12345", UtilityTools.DecryptString(File.ReadAllText(read.CardFile)));
+            Assert.Null(read.CardInfo);
+            Assert.Equal(("10.1.2.3", 7777), (read.LocalIpList.Single().IP, read.LocalIpList.Single().Port));
+            Assert.Equal(("峰顶", "经典", "模式一"), (read.LastChecked.MapName, read.LastChecked.PlayName, read.LastChecked.CheckBoxName.Single()));
+            Assert.Equal("船长", read.Nickname);
+            Assert.Equal((shipping, true, Path.Combine(game, "DreadHunger", "Content", "Paks")), (read.ShippingPath, read.IsOfflineGame, read.ModPath));
+            Assert.Equal((1, 6, 1.5), (read.GameSettingsSaved!.Enable, read.GameSettingsSaved.Maxplayers.Value, read.GameSettingsSaved.Hungerrate.Value));
+            Assert.Contains(read.GameHistories, x => x.Time == time && x.Link == "http://127.0.0.1/room/1");
+        }
+        finally
+        {
+            config.SetShippingPath("");
+        }
     }
 }

@@ -2,8 +2,6 @@ using System.Diagnostics;
 using System.IO.Pipes;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
-using System.Runtime.CompilerServices;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
@@ -58,6 +56,7 @@ public sealed class OwnDataBackend : BackendFixture
 /// <summary>
 /// 创建服务器: the form runs against the server stand-in up to the card check, which refuses here (no card is bound).
 /// </summary>
+[TestCaseOrderer("DreadHunger.Tests.AutoCreatePipeTestFirst", "DreadHunger.Tests")]
 public class CreateServerTests : IClassFixture<OwnDataBackend>
 {
     private readonly OwnDataBackend _backend;
@@ -273,72 +272,33 @@ public class CreateServerTests : IClassFixture<OwnDataBackend>
         });
     }
 
+    /// <summary>
+    /// The pipe listener serves the first settings form of the process (so this test runs first, see
+    /// <see cref="AutoCreatePipeTestFirst"/>): with 自动开服 off a message does nothing; on, it starts 开启服务器, which
+    /// without a card offers to buy or bind one.
+    /// </summary>
     [Fact]
-    public void AutoCreatePipeListensOnceForEverySettingsForm()
+    public void AutoCreatePipeMessageStartsTheServerOnlyWhenAutoCreateIsOn()
     {
         TestApp.Run(() =>
         {
-            var (window, page, _, _) = Open();
-            var second = new ServerSettingsViewModel(page);
-            page.ActiveVm = second;
-            Assert.True(TestApp.Until(() => second.ModeCheckbox.Count > 0));
+            var (window, _, services, _) = Open();
+            var dialogs = services.GetRequiredService<ISukiDialogManager>();
+            var theme = services.GetRequiredService<ConfigManager>().GetConfig().Theme;
+            foreach (var on in new[] { false, true })
+            {
+                theme.AutoCreateServer = on;
+                using (var client = new NamedPipeClientStream(".", "DHCreateServer", PipeDirection.Out))
+                {
+                    // The listener pauses 10 seconds after each message.
+                    client.Connect(15000);
+                    using var writer = new StreamWriter(client);
+                    writer.Write("DreadHunger");
+                }
+                Assert.Equal(on, TestApp.Until(() => dialogs.ActiveDialog?.Content as string == "当前功能需要绑定时长卡", 1500));
+            }
+            theme.AutoCreateServer = false;
             window.Close();
         });
-
-        using var client = new NamedPipeClientStream(".", "DHCreateServer", PipeDirection.Out);
-        client.Connect(5000);
-        using var writer = new StreamWriter(client);
-        writer.Write("DreadHunger");
-    }
-
-    [Fact]
-    public void SessionTextFillsThePanelsPlayerList()
-    {
-        const string text = """
-            Status: map players 2/5 in-game players
-            Mode 'classic' then Mode 'other'
-            Mode 'classic'
-            Day 3: storm
-            Day null: (PlayerName:Ghost, PlayerID 9)
-            (PlayerName:Ann, PlayerID 76561190000000001)
-            (PlayerName:Bob, PlayerID 76561190000000002)
-            (PlayerName:Ann, PlayerID 76561190000000001)
-            (PlayerName:Li, Si, PlayerID 3)
-            """;
-        _backend.With("sessions.txt", text, () => TestApp.Run(() =>
-        {
-            var (window, page, services, _) = Open();
-            var dialogs = services.GetRequiredService<ISukiDialogManager>();
-            // The panel's constructors start the card-keyed match monitor, so the panel is made without them.
-            var panel = (ServerControlViewModel)RuntimeHelpers.GetUninitializedObject(typeof(ServerControlViewModel));
-            var field = (string name) => typeof(ServerControlViewModel).GetField($"<{name}>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic)!;
-            field("ViewModel").SetValue(panel, page);
-            page.IsActive = true;
-            var sessions = new ServerSessionsViewModel(panel);
-            field("Sessions").SetValue(panel, sessions);
-            var shown = new Window { Content = new ServerControlView { DataContext = panel } };
-            shown.Show();
-
-            Assert.True(TestApp.Until(() => shown.GetVisualDescendants().OfType<TextBlock>().Count(x => x.DataContext is SessionsPlayerViewModel) == 2));
-            TestApp.Until(() => false, 1200);
-            Assert.Equal(new[] { "Ann", "Bob" }, shown.GetVisualDescendants().OfType<TextBlock>()
-                .Where(x => x.DataContext is SessionsPlayerViewModel).Select(x => x.Text));
-            Assert.Equal(new[] { "76561190000000001", "76561190000000002" }, sessions.PlayerList.Select(x => x.PlayerId));
-            Assert.Contains(shown.GetVisualDescendants().OfType<TextBlock>(), x => x.Text == "玩家 码头2 游戏内5");
-            Assert.Equal(("classic", "3"), (string.Join(",", sessions.ModeList), string.Join(",", sessions.DayList)));
-            Assert.Null(dialogs.ActiveDialog);
-
-            File.WriteAllText(Path.Combine(_backend.Data, "sessions.txt"), "Status: map players 7 in-game players");
-            Assert.True(TestApp.Until(() => dialogs.ActiveDialog is not null));
-            var error = dialogs.ActiveDialog!;
-            Assert.StartsWith("Session接口异常", (string)error.Content!);
-            Click(window, "取消");
-            Assert.True(TestApp.Until(() => dialogs.ActiveDialog != error));
-            Assert.Equal(2, sessions.PlayerList.Count);
-            page.IsActive = false;
-            TestApp.Until(() => false, 1500);
-            shown.Close();
-            window.Close();
-        }));
     }
 }

@@ -6,6 +6,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless;
 using Avalonia.Input.Platform;
+using Avalonia.Media;
 using Avalonia.Styling;
 using Avalonia.VisualTree;
 using DreadHunger.Models;
@@ -190,20 +191,22 @@ public class MainWindowTests : IClassFixture<BackendFixture>
     }
 
     [Fact]
-    public void TitleBarChoicesTakeEffectShareCopiesTheLinkAndTheWindowSizeSurvivesARestart()
+    public void TitleBarChoicesTakeEffectAreSavedOnCloseShareCopiesTheLinkAndTheWindowSizeSurvivesARestart()
     {
         TestApp.Run(() =>
         {
             var (window, vm, config, toasts) = Open();
-            var color = vm.ColorList.First(x => x.Color.DisplayName != config.Theme.Color).Color;
+            var before = new ConfigModel(ChannelOwner.Cui, "2.4").Theme;
+            var color = vm.ColorList.First(x => x.Color.DisplayName != config.Theme.Color);
 
             vm.IsLightTheme = !vm.IsLightTheme;
-            vm.SwitchToColorTheme(color);
+            color.SwitchToColorTheme(color.Color);
             vm.ChangeSiderBarStatus();
             vm.ChangeWindowTopMostStatus();
 
             var theme = SukiTheme.GetInstance();
-            Assert.Equal((vm.IsLightTheme ? ThemeVariant.Light : ThemeVariant.Dark, color), (theme.ActiveBaseTheme, theme.ActiveColorTheme));
+            Assert.Equal((vm.IsLightTheme ? ThemeVariant.Light : ThemeVariant.Dark, color.Color.Primary),
+                (theme.ActiveBaseTheme, ((ISolidColorBrush)theme.Resources["SukiPrimaryBrush"]!).Color));
             Assert.Equal((vm.IsMenuExpanded, vm.IsTopMost), (window.GetVisualDescendants().OfType<SukiSideMenu>().Single().IsMenuExpanded, window.Topmost));
 
             Assert.True(TestApp.Until(() => config.ShareLink != ""));
@@ -215,6 +218,9 @@ public class MainWindowTests : IClassFixture<BackendFixture>
             window.Height = 777;
             Assert.True(TestApp.Until(() => config.Theme.WindowWidth == 1234 && config.Theme.WindowHeight == 777));
             window.Close();
+            var after = new ConfigModel(ChannelOwner.Cui, "2.4").Theme;
+            Assert.Equal((!before.IsLight, color.Color.DisplayName, !before.IsMenuExpanded, !before.IsTopmost),
+                (after.IsLight, after.Color, after.IsMenuExpanded, after.IsTopmost));
 
             var (again, reopened, _, _) = Open();
             Assert.Equal((1234d, 777d), (reopened.WindowWidth, reopened.WindowHeight));
@@ -254,32 +260,5 @@ public class MainWindowTests : IClassFixture<BackendFixture>
                 config.IsFilterRoom = false;
             }
         });
-    }
-
-    [Fact]
-    public void BoundGameGameSettingsAndHistoryAreReadBackAtTheNextStart()
-    {
-        var manager = new ConfigManager(null!);
-        var config = manager.GetConfig();
-        var game = Path.Combine(TestApp.Home, "read-back-game");
-        var shipping = Path.Combine(game, "DreadHunger", "Binaries", "Win64");
-        config.IsOfflineGame = true;
-        config.SetShippingPath(shipping);
-        config.GameSettingsSaved = new GameSettings { Enable = 1, Maxplayers = new IntSetting { Value = 6 }, Hungerrate = new DoubleSetting { Value = 1.5 } };
-        manager.SaveGameSettings();
-        var time = new DateTime(2024, 5, 6, 7, 8, 9);
-        config.AddOnlineGameHistory(new GameHistory { Time = time, Link = "http://127.0.0.1/room/1" });
-        try
-        {
-            var read = new ConfigModel(ChannelOwner.Cui, "2.4");
-
-            Assert.Equal((shipping, true, Path.Combine(game, "DreadHunger", "Content", "Paks")), (read.ShippingPath, read.IsOfflineGame, read.ModPath));
-            Assert.Equal((1, 6, 1.5), (read.GameSettingsSaved!.Enable, read.GameSettingsSaved.Maxplayers.Value, read.GameSettingsSaved.Hungerrate.Value));
-            Assert.Contains(read.GameHistories, x => x.Time == time && x.Link == "http://127.0.0.1/room/1");
-        }
-        finally
-        {
-            config.SetShippingPath("");
-        }
     }
 }

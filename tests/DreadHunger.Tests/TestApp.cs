@@ -7,9 +7,12 @@ using Avalonia.Input;
 using Avalonia.Threading;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
 
 // The tests share one process-wide home folder, server address and UI thread, so they run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("DreadHunger.Tests.AutoCreatePipeTestFirst", "DreadHunger.Tests")]
 
 namespace DreadHunger.Tests;
 
@@ -71,4 +74,17 @@ public static class TestApp
         }
         return condition();
     }
+}
+
+/// <summary>
+/// Runs <see cref="CreateServerTests.AutoCreatePipeMessageStartsTheServerOnlyWhenAutoCreateIsOn"/> before every other
+/// test: the program's pipe listener serves the first settings form made in the process.
+/// </summary>
+public class AutoCreatePipeTestFirst : ITestCollectionOrderer, ITestCaseOrderer
+{
+    public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections) =>
+        collections.OrderBy(x => x.DisplayName.EndsWith("." + nameof(CreateServerTests)) ? 0 : 1);
+
+    public IEnumerable<T> OrderTestCases<T>(IEnumerable<T> cases) where T : ITestCase =>
+        cases.OrderBy(x => x.TestMethod.Method.Name == nameof(CreateServerTests.AutoCreatePipeMessageStartsTheServerOnlyWhenAutoCreateIsOn) ? 0 : 1);
 }
