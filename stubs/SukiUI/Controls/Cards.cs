@@ -29,14 +29,11 @@ public class GroupBox : HeaderedContentControl
     protected override Type StyleKeyOverride => typeof(GroupBox);
 }
 
-/// <summary>Shows its content; while IsBusy, covers it with a spinner and BusyText and blocks input.</summary>
+/// <summary>Shows its content; while IsBusy, covers it with a spinner and blocks input.</summary>
 public class BusyArea : ContentControl
 {
     public static readonly StyledProperty<bool> IsBusyProperty =
         AvaloniaProperty.Register<BusyArea, bool>(nameof(IsBusy));
-
-    public static readonly StyledProperty<string?> BusyTextProperty =
-        AvaloniaProperty.Register<BusyArea, string?>(nameof(BusyText));
 
     protected override Type StyleKeyOverride => typeof(BusyArea);
 
@@ -44,12 +41,6 @@ public class BusyArea : ContentControl
     {
         get => GetValue(IsBusyProperty);
         set => SetValue(IsBusyProperty, value);
-    }
-
-    public string? BusyText
-    {
-        get => GetValue(BusyTextProperty);
-        set => SetValue(BusyTextProperty, value);
     }
 }
 
