@@ -60,9 +60,7 @@ public partial class ModManualManageWindow : SukiWindow
                         File.Copy(file.Path.LocalPath, gameModfile, true);
                         File.Copy(sigFile, gameSigfile, true);
                         FluentSukiToastBuilder.WithContent(FluentSukiToastBuilder.WithTitle(FluentSukiToastBuilder.CreateSimpleInfoToast(viewModel.ToastManager), "通知"), Path.GetFileNameWithoutExtension(file.Name) +"安装成功").Queue();
-                        if (viewModel.ModList.All(x => x.PakPath != gameModfile))
-                            viewModel.ModList.Add(new ModManualInfoViewModel(viewModel, gameModfile,
-                                true, viewModel.ConfigManager.GetConfig().Theme.WindowWidth * 0.8));
+                        // The refresh lists the installed pak, once, whether it is new or replaced an installed one.
                         viewModel.FlushModList();
                     }
                     catch (Exception ex)
