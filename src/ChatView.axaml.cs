@@ -82,7 +82,7 @@ public partial class ChatView : UserControl
                         }
 
                         // Follows new messages only when the reader was exactly at the bottom.
-                        if (ChatScrollViewer.Offset.Y + ChatScrollViewer.Bounds.Bottom ==
+                        if (ChatScrollViewer.Offset.Y + ChatScrollViewer.Viewport.Height ==
                             ChatScrollViewer.Extent.Height)
                         {
                             ChatScrollViewer.ScrollToEnd();

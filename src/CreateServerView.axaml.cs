@@ -44,9 +44,9 @@ public partial class CreateServerView : UserControl
                                 .WithTitle("通知")
                                 .WithContent(serverinfo.Message)
                                 .Queue();
+                                vm.IsActive = true;
+                                vm.ActiveVm = new ServerControlViewModel(vm, serverinfo);
                             });
-                            vm.IsActive = true;
-                            vm.ActiveVm = new ServerControlViewModel(vm, serverinfo);
                         }
                     }
                 })

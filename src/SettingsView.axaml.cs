@@ -1,5 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
+using Avalonia.Threading;
 using DreadHunger.Models;
 using DreadHunger.Services;
 using DreadHunger.ViewModels;
@@ -36,11 +37,14 @@ public partial class SettingsView : UserControl
                         {
                             // Set whenever Code is 0, even if blank. The expiry text needs both ID
                             // and expiry.
-                            viewModel.EOSPlusID = response.ParticipantId;
-                            if (!string.IsNullOrWhiteSpace(response.ParticipantId) && !string.IsNullOrWhiteSpace(response.Expire_At))
+                            Dispatcher.UIThread.Invoke(() =>
                             {
-                                viewModel.EOSPlusIDTime = "EOSPlusID将于" + response.Expire_At + "失效";
-                            }
+                                viewModel.EOSPlusID = response.ParticipantId;
+                                if (!string.IsNullOrWhiteSpace(response.ParticipantId) && !string.IsNullOrWhiteSpace(response.Expire_At))
+                                {
+                                    viewModel.EOSPlusIDTime = "EOSPlusID将于" + response.Expire_At + "失效";
+                                }
+                            });
                         }
                     }
                 })
@@ -58,7 +62,7 @@ public partial class SettingsView : UserControl
                         {
                             if (response.Code == 0)
                             {
-                                viewModel.GameAnnounce = response.Announcement;
+                                Dispatcher.UIThread.Invoke(() => viewModel.GameAnnounce = response.Announcement);
                             }
                         }
                     })

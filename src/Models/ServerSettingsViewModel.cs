@@ -46,9 +46,9 @@ namespace DreadHunger.Models
                 // The field is stored before LoadModeCheckbox runs, so anything that reads
                 // IsChecked during that call already sees the new value.
                 _isChecked = value;
-                // This runs on every assignment, even one that repeats the current value, and no
-                // PropertyChanged event is raised here.
+                // This runs on every assignment, even one that repeats the current value.
                 _serverSettingsViewModel.LoadModeCheckbox();
+                OnPropertyChanged(nameof(IsChecked));
             }
         }
 

@@ -80,7 +80,7 @@ namespace DreadHunger.Utilities
             {
                 return false;
             }
-            string pattern = @"[1-9][0-9]{4,11}$";
+            string pattern = @"^[1-9][0-9]{4,11}$";
             // 使用正则表达式匹配QQ号  
             return Regex.IsMatch(text, pattern);
         }
@@ -90,7 +90,7 @@ namespace DreadHunger.Utilities
             {
                 return false;
             }
-            string pattern = @"(13[0-9]|14[0-9]|15[0-9]|16[0-9]|17[0-9]|18[0-9]|19[0-9])\d{8}$";
+            string pattern = @"^(13[0-9]|14[0-9]|15[0-9]|16[0-9]|17[0-9]|18[0-9]|19[0-9])\d{8}$";
             // 使用正则表达式匹配电话号码  
             return Regex.IsMatch(text, pattern);
         }
@@ -115,7 +115,9 @@ namespace DreadHunger.Utilities
                 Width = width,
                 ErrorCorrection = ZXing.QrCode.Internal.ErrorCorrectionLevel.L
             };
-            return SkiaSharp.SKImage.FromBitmap(writer.Write(sContent)).Encode(SkiaSharp.SKEncodedImageFormat.Png, 100).AsStream();
+            using var bitmap = writer.Write(sContent);
+            using var image = SkiaSharp.SKImage.FromBitmap(bitmap);
+            return image.Encode(SkiaSharp.SKEncodedImageFormat.Png, 100).AsStream(true);
         }
 
         public static bool GetQrCodeBitmap(string text, int width, int height, out Bitmap bitmap)
@@ -123,7 +125,7 @@ namespace DreadHunger.Utilities
             bitmap = null;
             try
             {
-                Stream stream = CreateQRCode(text, width, height, "UTF-8");
+                using Stream stream = CreateQRCode(text, width, height, "UTF-8");
                 bitmap = new Bitmap(stream);
                 return true;
             }
@@ -170,6 +172,7 @@ namespace DreadHunger.Utilities
             }
             catch (Exception)
             {
+                completionCallback?.Invoke(false);
             }
         }
 
@@ -347,6 +350,7 @@ namespace DreadHunger.Utilities
                     // 解压当前条目
                     try
                     {
+                        Directory.CreateDirectory(Path.GetDirectoryName(destinationPath)!);
                         entry.ExtractToFile(destinationPath, true); // 使用 `true` 允许覆盖
                     }
                     catch (Exception)

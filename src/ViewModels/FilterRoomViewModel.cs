@@ -195,6 +195,9 @@ public partial class FilterRoomViewModel : DemoPageBase
                         return;
                     }
                     FiddlerApplication.Shutdown();
+                    // The next start adds the handlers again.
+                    FiddlerApplication.BeforeRequest -= FiddlerApplication_BeforeRequest;
+                    FiddlerApplication.BeforeResponse -= FiddlerApplication_BeforeResponse;
                     IsRunning = false;
                     _configManager.GetConfig().IsFilterRoom = false;
                     Dispatcher.UIThread.InvokeAsync(() =>
@@ -455,7 +458,7 @@ public partial class FilterRoomViewModel : DemoPageBase
                 if (sessionListResponse != null)
                 {
                     // 创建HashSet来存储排除关键字，不区分大小写
-                    var countlist = KeyList.Select(u => u.KeyString).ToList();
+                    var countlist = Dispatcher.UIThread.Invoke(() => KeyList.Select(u => u.KeyString).ToList());
 
                     // Matching is case-insensitive substring search, so a one-letter key hides
                     // every room whose name contains that letter. Rooms that are not

@@ -92,6 +92,7 @@ namespace DreadHunger.ViewModels
             // The log address and file path are built before polling starts. If FreeServerControl
             // is set to null meanwhile, for example by DeleteFreeServer, they still point at the
             // room this watcher was started for.
+            var control = FreeServerControl;
             string url = $"http://{FreeServerControl!.GameServerIp}:99/{FreeServerControl!.RoomName}{FreeServerControl!.RoomId}.log";
             // The file name uses local time to the minute plus a fixed address suffix. Two logs
             // saved in the same minute overwrite each other.
@@ -116,8 +117,10 @@ namespace DreadHunger.ViewModels
                                     .WithContent("日志保存成功")
                                     .Queue());
             }
-            // Cleared whether or not the log was downloaded and written.
-            FreeServerControl = null;
+            // Cleared whether or not the log was downloaded and written, unless another room has
+            // been created meanwhile.
+            if (FreeServerControl == control)
+                FreeServerControl = null;
         }
 
         [RelayCommand]
@@ -275,6 +278,9 @@ namespace DreadHunger.ViewModels
             // reconnect instead.
             if (FreeServerControl is not null)
             {
+                // The address is taken now, so the room being cleared while the dialog is open
+                // leaves the join something to try.
+                var ipAndPort = FreeServerControl.IpAndPort;
                 _dialogManager.CreateDialog()
                     .WithTitle("请在人齐之后再点击 进入游戏")
                     .WithActionButton("进入", _ =>
@@ -283,7 +289,7 @@ namespace DreadHunger.ViewModels
                         {
                             // The result text is shown as a toast on success and as a dialog on
                             // failure.
-                            if (UtilityTools.JoinGame(_configManager, FreeServerControl.IpAndPort, out var result))
+                            if (UtilityTools.JoinGame(_configManager, ipAndPort, out var result))
                             {
                                 Dispatcher.UIThread.InvokeAsync(() =>
                                     _toastManager.CreateSimpleInfoToast()

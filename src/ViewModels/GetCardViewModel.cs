@@ -30,6 +30,8 @@ namespace DreadHunger.ViewModels
         private ClipboardService _clipboardService;
 
         private ISukiDialog _sukiDialog;
+        // Counts the queries, so only the latest one's lookup shows its result.
+        private int _queries;
         /// <summary>
         /// This is query mode. The order box is shown so the user can enter order numbers.
         /// </summary>
@@ -79,6 +81,7 @@ namespace DreadHunger.ViewModels
             // The previous result is cleared first, so a skipped or failed lookup shows nothing.
             IsSuccess = false;
             Message = null; 
+            var query = ++_queries;
             if (AtLeastTwoAreNotEmpty())
             {
                 DreadHunger.Models.GetSelldeCard request = new DreadHunger.Models.GetSelldeCard
@@ -89,13 +92,17 @@ namespace DreadHunger.ViewModels
                 };
 
                 // The lookup runs on a background thread so the caller isn't blocked. If the
-                // request fails, Message and IsSuccess stay cleared.
+                // request fails, or a newer query has started, Message and IsSuccess stay as they are.
                 new System.Threading.Thread(() =>
                 {
                     if (HttpService.GetSelledCard(request, out var ret))
                     {
-                        Message = ret.Message;
-                        IsSuccess = true;
+                        Avalonia.Threading.Dispatcher.UIThread.Invoke(() =>
+                        {
+                            if (query != _queries) return;
+                            Message = ret.Message;
+                            IsSuccess = true;
+                        });
                     }
                 })
                 { IsBackground = true }

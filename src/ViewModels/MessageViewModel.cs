@@ -68,6 +68,8 @@ namespace DreadHunger.ViewModels
                         if (HttpService.GetBitmapByUrl(link, out Bitmap bitmap))
                         {
                             IsImage = true;
+                            Link = link;
+                            IsLink = true;
                             MinWidth = MaxWidth;
                             MinHeight = MaxWidth / bitmap.Size.Width * bitmap.Size.Height;
                             Dispatcher.UIThread.InvokeAsync((() =>

@@ -266,9 +266,8 @@ public partial class ModInfoViewModel : ObservableObject
                     File.Move(disPakPath, pakFullName);
                     File.Move(disSigPath, sigFullName);
                     var nowPakMd5 = UtilityTools.CalculateMD5Checksum(pakFullName);
-                    // Unlike the scan in Init, an empty expected checksum also counts as a
-                    // mismatch here.
-                    if (nowPakMd5 != modInfoViewModel.Mod.ModPakMd5)
+                    // As in the scan in Init, an empty expected checksum is no mismatch.
+                    if (!string.IsNullOrWhiteSpace(modInfoViewModel.Mod.ModPakMd5) && nowPakMd5 != modInfoViewModel.Mod.ModPakMd5)
                     {
                         //校验不通过
                         modInfoViewModel.IsNeedUpdate = true;

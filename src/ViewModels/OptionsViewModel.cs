@@ -180,23 +180,26 @@ namespace DreadHunger.ViewModels
                 {
                     var task = new Thread(() =>
                     {
-                        var topLevel = TopLevel.GetTopLevel(_visual);
-                        var storageProvider = topLevel.StorageProvider;
-                        var files = Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(() => storageProvider.OpenFilePickerAsync(new FilePickerOpenOptions()
+                        var files = Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(() =>
                         {
-                            FileTypeFilter = [DreadHunger],
-                            Title = "请选择【DreadHunger.exe】文件",
-                            AllowMultiple = false
-                        })).Result.FirstOrDefault();
+                            var topLevel = TopLevel.GetTopLevel(_visual);
+                            var storageProvider = topLevel.StorageProvider;
+                            return storageProvider.OpenFilePickerAsync(new FilePickerOpenOptions()
+                            {
+                                FileTypeFilter = [DreadHunger],
+                                Title = "请选择【DreadHunger.exe】文件",
+                                AllowMultiple = false
+                            });
+                        }).Result.FirstOrDefault();
                         if (files != null)
                         {
                             // The shipping path is resolved from the folder that holds the
                             // selected exe. If that fails, nothing happens.
                             if (UtilityTools.GetShippingByMainPath(Path.GetDirectoryName(files.Path.LocalPath), out string ship))
                             {
-                                IsBindGame = true;
                                 Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(() =>
                                 {
+                                    IsBindGame = true;
                                     DialogManager.DismissDialog();
                                     _configManager.GetConfig().SetShippingPath(ship);
                                     ToastManager.CreateSimpleInfoToast().WithTitle("通知").WithContent("绑定成功").Queue();

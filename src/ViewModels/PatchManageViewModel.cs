@@ -60,7 +60,7 @@ namespace DreadHunger.ViewModels
             {
                 Name = patch.PatchName;
                 Tooltip = patch.PatchIntroduce;
-                if (!string.IsNullOrWhiteSpace(patch.PatchVideoName)&&string.IsNullOrWhiteSpace(patch.PatchVideoUrl))
+                if (!string.IsNullOrWhiteSpace(patch.PatchVideoName)&&!string.IsNullOrWhiteSpace(patch.PatchVideoUrl))
                 {
                     HasVideo = true;
                 }
@@ -71,7 +71,8 @@ namespace DreadHunger.ViewModels
                         Backgound = new Avalonia.Media.ImageBrush(bitmap) { Stretch = Avalonia.Media.Stretch.UniformToFill };
                     });
                 }
-                if (!string.IsNullOrWhiteSpace(configManager.GetConfig().ShippingPath))
+                // A bound game folder that is gone counts as no game, as an empty path does.
+                if (!string.IsNullOrWhiteSpace(configManager.GetConfig().ShippingPath) && Directory.Exists(configManager.GetConfig().ShippingPath))
                 {
                     var ext = ".js";
                     var filenames = Directory.GetFiles(configManager.GetConfig().ShippingPath, "*" + ext, SearchOption.AllDirectories).ToList();

@@ -156,8 +156,8 @@ public partial class PayChannelInfoViewModel : ObservableObject
                 Dispatcher.UIThread.InvokeAsync(() =>
                 {
                     _buyCardViewModel._toastManager.CreateSimpleInfoToast().WithTitle("通知").WithContent("下单失败 请稍后重试").Queue();
+                    this.IsBusy = false;
                 });
-                this.IsBusy = false;
             }
         })
         { IsBackground = true }.Start();

@@ -416,12 +416,12 @@ namespace DreadHunger.ViewModels
             // when the worker thread finishes.
             if (IsFlushing)
                 return;
+            IsFlushing = true;
             var thread = new Thread(() =>
             {
                 // Relinking is disabled for the whole scan. If no join is found, CanRelink stays
                 // false while LastIP and LastDate keep their previous values.
                 CanRelink = false;
-                IsFlushing = true;
                 if (GetLogFile(out List<string> fileList) && GetIpDictionary(fileList, out SortedDictionary<DateTime, string> ipDictionarys))
                 {
                     // The dictionary is ordered by time ascending, so the last entry is the most

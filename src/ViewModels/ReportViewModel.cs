@@ -208,8 +208,8 @@ public partial class ReportViewModel : DemoPageBase
                         // The existing entry is looked up once, before the dialog opens, and every
                         // button reuses that reference.
                         var item = BlackList.VoipParticipants.FirstOrDefault(x => x.ParticipantId == match.Value);
-                        // Each button sets MuteSetting true and VolumeSetting to 0 or 0.5, then
-                        // rewrites the file.
+                        // The red buttons set MuteSetting true, the yellow ones false; each sets
+                        // VolumeSetting to 0 or 0.5, then rewrites the file.
                         _dialogManager.CreateDialog()
                             .WithTitle("请选择静音类型")
                             .WithActionButton("红色静音：0", _ =>
@@ -277,7 +277,7 @@ public partial class ReportViewModel : DemoPageBase
                                 BlackList.VoipParticipants.Add(new VoipParticipant
                                 {
                                     ParticipantId = match.Value,
-                                    MuteSetting = true,
+                                    MuteSetting = false,
                                     VolumeSetting = 0
                                 });
                                 var op = new JsonSerializerOptions
@@ -303,7 +303,7 @@ public partial class ReportViewModel : DemoPageBase
                                 BlackList.VoipParticipants.Add(new VoipParticipant
                                 {
                                     ParticipantId = match.Value,
-                                    MuteSetting = true,
+                                    MuteSetting = false,
                                     VolumeSetting = 0.5
                                 });
                                 var op = new JsonSerializerOptions

@@ -286,7 +286,7 @@ public partial class ServerControlViewModel : ObservableObject, ICreateServer
                 // end of the match. A failed ping leaves PingTime at its last value.
                 try
                 {
-                    Ping pingSender = new Ping();
+                    using Ping pingSender = new Ping();
                     // 发送Ping请求
                     PingReply reply = pingSender.Send(GameIp);
                     // 检查Ping是否成功

@@ -71,10 +71,9 @@ public partial class ServerSessionsViewModel : ObservableObject
                 {
                     if (buffer.Contains("map players") && buffer.Contains("in-game players"))
                     {
-                        // A line with "5/10" sets MapPlayers 5 and InGamePlayers 10. If the first
-                        // number on the line has no slash, groups 1 and 2 are empty and int.Parse
-                        // throws into the catch below.
-                        var match = Regex.Match(buffer, @"(\d+)/(\d+)|(\d+)");
+                        // A line with "5/10" sets MapPlayers 5 and InGamePlayers 10. A line without
+                        // such a pair leaves both as they are.
+                        var match = Regex.Match(buffer, @"(\d+)/(\d+)");
 
                         if (match.Success)
                         {
@@ -92,7 +91,7 @@ public partial class ServerSessionsViewModel : ObservableObject
                         {
                             var modeName = match.Groups[1].Value;
                             if (!ModeList.Contains(modeName))
-                                ModeList.Add(modeName);
+                                ModeList = [.. ModeList, modeName];
                         }
                     }
 
@@ -105,7 +104,7 @@ public partial class ServerSessionsViewModel : ObservableObject
                         if (dayStr == "null")
                             continue;
                         if (dayStr != null && !DayList.Contains(dayStr))
-                            DayList.Add(dayStr);
+                            DayList = [.. DayList, dayStr];
                     }
 
                     if (buffer.Contains("(PlayerName:") && buffer.Contains("PlayerID"))

@@ -42,7 +42,7 @@ public partial class ServerSettingsViewModel : ObservableObject , ICreateServer
     {
         ViewModel = viewModel;
         // Maps load before plays, and both load off the constructor's thread, so the constructor
-        // returns before either HTTP call finishes.
+        // returns before either HTTP call finishes; the lists themselves change on the UI thread.
         new Thread(() =>
         {
             LoadMapRadioButton();
@@ -61,38 +61,43 @@ public partial class ServerSettingsViewModel : ObservableObject , ICreateServer
     {
         // Map number 1 is the default. A saved last map, if set, overrides it by unchecking every
         // map and rechecking the one with that name. If no name matches, no map stays checked.
-        MapRadioButton.Clear();
-        if (HttpService.GetMapList(ViewModel._configManager.GetConfig().Owner, out var mapsList))
+        // The list is fetched here and changed on the UI thread in one go, so a view bound meanwhile
+        // shows the maps as they end up checked.
+        var loaded = HttpService.GetMapList(ViewModel._configManager.GetConfig().Owner, out var mapsList);
+        Dispatcher.UIThread.Invoke(() =>
         {
-            foreach (var map in mapsList!)
+            MapRadioButton.Clear();
+            if (loaded)
             {
-                // MapNumber must be a numeric string, because int.Parse throws otherwise.
-                if (int.Parse(map.MapNumber) == 1)
-                    map.IsChecked = true;
-                MapRadioButton.Add(map);
+                foreach (var map in mapsList!)
+                {
+                    // MapNumber must be a numeric string, because int.Parse throws otherwise.
+                    if (int.Parse(map.MapNumber) == 1)
+                        map.IsChecked = true;
+                    MapRadioButton.Add(map);
+                }
             }
-        }
-        
-        if (!string.IsNullOrWhiteSpace(ViewModel._configManager.GetConfig().LastChecked.MapName))
-        {
-            foreach (var map in MapRadioButton)
+
+            if (!string.IsNullOrWhiteSpace(ViewModel._configManager.GetConfig().LastChecked.MapName))
             {
-                map.IsChecked = false;
-                if (map.MapItem.Map == ViewModel._configManager.GetConfig().LastChecked.MapName)
-                    map.IsChecked = true;
+                foreach (var map in MapRadioButton)
+                {
+                    map.IsChecked = false;
+                    if (map.MapItem.Map == ViewModel._configManager.GetConfig().LastChecked.MapName)
+                        map.IsChecked = true;
+                }
             }
-        }
-        
+        });
     }
 
     public void LoadPlayRadioButton()
     {
-        PlayRadioButton.Clear();
+        Dispatcher.UIThread.Invoke(() => PlayRadioButton.Clear());
         if (HttpService.GetPlayList(ViewModel._configManager.GetConfig().Owner,this,out var playsList))
         {
             foreach (var play in playsList!)
             {
-                PlayRadioButton.Add(play);
+                Dispatcher.UIThread.Invoke(() => PlayRadioButton.Add(play));
             }
 
             // The default is applied only after every play has been added. A saved last play then
@@ -121,7 +126,7 @@ public partial class ServerSettingsViewModel : ObservableObject , ICreateServer
     /// </summary>
     public void LoadModeCheckbox()
     {
-        ModeCheckbox.Clear();
+        Dispatcher.UIThread.Invoke(() => ModeCheckbox.Clear());
         var play = PlayRadioButton.FirstOrDefault(x=>x.IsChecked);
         if (play != null)
         {
@@ -150,7 +155,7 @@ public partial class ServerSettingsViewModel : ObservableObject , ICreateServer
                                         != null)
                                         mode.IsChecked = true;
                                 }
-                                ModeCheckbox.Add(mode);
+                                Dispatcher.UIThread.Invoke(() => ModeCheckbox.Add(mode));
                             }
                         }
                     }
@@ -286,13 +291,13 @@ public partial class ServerSettingsViewModel : ObservableObject , ICreateServer
             return;
         }
 
-        IsBusy = true;
         var map = MapRadioButton.FirstOrDefault(x=>x.IsChecked);
         var play = PlayRadioButton.FirstOrDefault(x=>x.IsChecked);
 
         // Nothing is sent unless both a map and a play are checked.
         if (map != null && play != null)
         {
+            IsBusy = true;
             // The last selection changes only in memory here. It is persisted by SaveLastChecked
             // only after a code 0 response.
             ViewModel._configManager.GetConfig().LastChecked.PlayName = play.PlayItem.Play;
@@ -314,8 +319,9 @@ public partial class ServerSettingsViewModel : ObservableObject , ICreateServer
                 request[checkbox.ModeItem.Mode] = 1;
             }
 
-            // These values come from Settings, which the custom settings dialog callback sets.
-            if (CustomSettingsChecked)
+            // These values come from Settings, which the custom settings dialog callback sets; until
+            // it has, none are sent.
+            if (CustomSettingsChecked && Settings != null)
             {
                 request["enable_custom_settings"] = 1;
                 request["custom_settings_maxplayers"] = Settings.Maxplayers.Value;

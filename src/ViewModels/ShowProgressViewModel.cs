@@ -60,6 +60,7 @@ namespace DreadHunger.ViewModels
                             onCompleted(true, Path.GetDirectoryName(shippingProcess.MainModule.FileName));
                         }
                         shippingProcess.Kill();
+                        shippingProcess.Dispose();
                         return;
                     }
                 }

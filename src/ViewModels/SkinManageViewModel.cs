@@ -109,7 +109,7 @@ namespace DreadHunger.ViewModels
                         {
                             if (before.Name == main.Name)
                             {
-                                Selected = main;
+                                Avalonia.Threading.Dispatcher.UIThread.Invoke(() => Selected = main);
                             }
                         }
                     }

@@ -55,7 +55,8 @@ public class ChatTests : IClassFixture<BackendFixture>
             Assert.Equal(("船员甲", true, false, false), (text.Nickname, text.IsText, text.IsLink, text.IsImage));
             Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d$", text.Time);
             Assert.True(TestApp.Until(() => image.Background != null));
-            Assert.Equal((true, false, image.MaxWidth), (image.IsImage, image.IsLink, image.MinWidth));
+            Assert.Equal((true, image.MaxWidth), (image.IsImage, image.MinWidth));
+            Assert.Equal(files + "images/mod1.png", Opened(image.OpenPicture));
             Assert.Equal((false, true, "坏图"), (broken.IsImage, broken.IsLink, broken.Content));
             Assert.Equal((false, true, "攻略  看看"), (link.IsImage, link.IsLink, link.Content));
             Assert.Equal(files + "video.txt", Opened(link.OpenLink));

@@ -110,7 +110,10 @@ public class FilterRoomTests : IClassFixture<BackendFixture>
             // The game's lobby query through the proxy; the proxy's certificate is trusted through the root the page trusted.
             using var client = new HttpClient(new HttpClientHandler { Proxy = new WebProxy($"http://127.0.0.1:{page.NowPort}") });
             var url = $"https://127.0.0.1:{_server.HttpsPort}/lobby/v1/DEPLOYMENT_ID_PLACEHOLDER/lobbies/filter";
-            var body = Task.Run(() => client.PostAsync(url, new StringContent("{}", Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync()).Result;
+            // The UI thread keeps running meanwhile, as it does while the game asks: the proxy reads the keywords on it.
+            var query = Task.Run(() => client.PostAsync(url, new StringContent("{}", Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync());
+            Assert.True(TestApp.Until(() => query.IsCompleted, 30000));
+            var body = query.Result;
             using var answer = JsonDocument.Parse(body);
             var names = answer.RootElement.GetProperty("sessions").EnumerateArray()
                 .Select(x => x.GetProperty("attributes").GetProperty("LOBBYNAME_s").GetString()).ToList();

@@ -90,7 +90,7 @@ public class ReportTests
             Assert.Null(page.Dialogs.ActiveDialog);
 
             Directory.CreateDirectory(folder);
-            foreach (var (button, volume) in new[] { ("红色静音：0", 0), ("红色静音：50%", 0.5), ("黄色静音 0%", 0), ("黄色静音 50%", 0.5) })
+            foreach (var (button, mute, volume) in new[] { ("红色静音：0", true, 0), ("红色静音：50%", true, 0.5), ("黄色静音 0%", false, 0), ("黄色静音 50%", false, 0.5) })
             {
                 File.WriteAllText(settings, $$"""{"VoipParticipants":[{"ParticipantId":"{{Bob}}","MuteSetting":false,"VolumeSetting":1},{"ParticipantId":"{{Ann}}","MuteSetting":false,"VolumeSetting":0.8}]}""");
                 page.Toasts.Clear();
@@ -101,7 +101,7 @@ public class ReportTests
 
                 Assert.True(page.Toasted("静音成功"));
                 var saved = JsonSerializer.Deserialize(File.ReadAllText(settings), VoipParticipantListContext.Default.VoipParticipantList)!;
-                Assert.Equal(new[] { (Ann, false, 0.8), (Bob, true, volume) },
+                Assert.Equal(new[] { (Ann, false, 0.8), (Bob, mute, volume) },
                     saved.VoipParticipants.Select(x => (x.ParticipantId, x.MuteSetting, x.VolumeSetting)));
             }
             page.Window.Close();
