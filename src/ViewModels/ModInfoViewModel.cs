@@ -94,9 +94,9 @@ public partial class ModInfoViewModel : ObservableObject
             if (HttpService.GetBitmapByUrl(Mod.ModImgUrl, out var bitmap))
                 Dispatcher.UIThread.InvokeAsync(() => Backgound = new ImageBrush(bitmap) { Stretch = Stretch.UniformToFill });
 
-            // With no game mod folder set, the scan stops here and the disabled folder is not
-            // checked either.
-            if (string.IsNullOrWhiteSpace(_configManager.GetConfig().ModPath)) return;
+            // With no game mod folder set, or one that is gone, the scan stops here and the
+            // disabled folder is not checked either.
+            if (string.IsNullOrWhiteSpace(_configManager.GetConfig().ModPath) || !Directory.Exists(_configManager.GetConfig().ModPath)) return;
 
             // The match is by exact file name anywhere under the mod folder, and the first hit
             // wins.

@@ -95,6 +95,22 @@ public class ModTests : IClassFixture<BackendFixture>, IDisposable
         });
     }
 
+    [Fact]
+    public void AGameFolderThatIsGoneLeavesModsAndPatchesInstallable()
+    {
+        TestApp.Run(() =>
+        {
+            Directory.Delete(Path.GetFullPath(Path.Combine(BindNewGame(), "..", "..", "..")), true);
+            var (window, _, services) = CoreTests.OpenMainWindow();
+            var mod = Card(services.GetRequiredService<SkinManageViewModel>(), "示例界面");
+            var patches = services.GetRequiredService<PatchManageViewModel>().PatchInfoViewModels;
+            Assert.True(TestApp.Until(() => patches.Count == 1));
+            TestApp.Until(() => false, 500);
+            Assert.True(mod is { CanInstall: true, IsInstalled: false } && patches[0] is { CanInstall: true, IsInstalled: false });
+            window.Close();
+        });
+    }
+
     [Theory]
     [InlineData("示例界面", true)]
     [InlineData("损坏的示例界面", false)]

@@ -23,11 +23,10 @@ public class PatchTests : IClassFixture<BackendFixture>, IDisposable
 
     public void Dispose() => new ConfigModel(ChannelOwner.Cui, "2.4").SetShippingPath("");
 
-    /// <summary>Binds a new game folder, optionally with the patch's script already in it or the folder gone again, and opens the page.</summary>
-    private (PatchInfoViewModel Card, List<string> Toasts, string Script) Open(bool installed, bool gone = false)
+    /// <summary>Binds a new game folder, optionally with the patch's script already in it, and opens the page.</summary>
+    private (PatchInfoViewModel Card, List<string> Toasts, string Script) Open(bool installed)
     {
         var shipping = ModTests.BindNewGame();
-        if (gone) Directory.Delete(Path.GetFullPath(Path.Combine(shipping, "..", "..", "..")), true);
         var script = Path.Combine(shipping, "Patches", "sample_patch.js");
         if (installed)
         {
@@ -60,18 +59,6 @@ public class PatchTests : IClassFixture<BackendFixture>, IDisposable
             var (card, toasts, _) = Open(installed: true);
             Assert.True(TestApp.Until(() => card.IsNeedUpdate && toasts.Contains("示例补丁需要更新")));
             Assert.True(card is { Tooltip: "示例补丁脚本", CanInstall: false });
-        });
-    }
-
-    [Fact]
-    public void AGameFolderThatIsGoneLeavesThePatchInstallable()
-    {
-        TestApp.Run(() =>
-        {
-            var (card, _, _) = Open(installed: false, gone: true);
-            Assert.True(TestApp.Until(() => card.CanInstall));
-            TestApp.Until(() => false, 500);
-            Assert.False(card.IsInstalled || card.IsNeedUpdate);
         });
     }
 
