@@ -93,7 +93,7 @@ namespace DreadHunger.ViewModels
             // is set to null meanwhile, for example by DeleteFreeServer, they still point at the
             // room this watcher was started for.
             var control = FreeServerControl;
-            string url = $"http://{FreeServerControl!.GameServerIp}:99/{FreeServerControl!.RoomName}{FreeServerControl!.RoomId}.log";
+            string url = $"http://{control!.GameServerIp}:99/{control.RoomName}{control.RoomId}.log";
             // The file name uses local time to the minute plus a fixed address suffix. Two logs
             // saved in the same minute overwrite each other.
             string filname = $"{DateTime.Now:yyyy MM-dd HH.mm} 127.0.0.1.log";
