@@ -38,7 +38,7 @@ public partial class ReportViewModel : DemoPageBase
     [ObservableProperty]
     private Player _selectedPlayerInfo;
     public ReportViewModel(PageNavigationService pageNavigationService,ISukiToastManager toastManager,ISukiDialogManager dialogManager,
-    ClipboardService clipboardService,ConfigManager configManager) : base("日志系统", (MaterialIconKind)205, "举报 拉黑系统", 13)
+    ClipboardService clipboardService,ConfigManager configManager) : base("日志系统", MaterialIconKind.AlertOutline, "举报 拉黑系统", 13)
     {
         _nav = pageNavigationService;
         _toastManager = toastManager;
