@@ -42,16 +42,15 @@ public partial class ChatView : UserControl
                 {
                     // Zero when the list is empty; otherwise fetch only messages after the newest
                     // Id held.
-                    var targetIndex = 0;
+                    var afterId = 0;
                     var last = viewModel.MessagesList.LastOrDefault();
                     if (last != null)
                     {
-                        targetIndex = last.Id;
+                        afterId = last.Id;
                     }
 
-                    var result = HttpService.GetMessageList(targetIndex,
-                        out var resultList);
-                    if (result)
+                    if (HttpService.GetMessageList(afterId,
+                        out var resultList))
                     {
                         if (viewModel.SystemReply != null)
                         {

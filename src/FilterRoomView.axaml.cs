@@ -59,7 +59,7 @@ public partial class FilterRoomView : UserControl
                   }
 
               }
-              catch (Exception selE)
+              catch (Exception)
               {
                   //未连接 or 非法指令
               }
@@ -77,7 +77,7 @@ public partial class FilterRoomView : UserControl
                   viewModel.KeyList.Add(new KeyInfoViewModel(key,viewModel));
               }
           }
-          catch (Exception E)
+          catch (Exception)
           {
               
           }

@@ -27,11 +27,6 @@ public partial class RelinkToolsView : UserControl
             viewModel.IpViewList.Clear();
             if (File.Exists(viewModel._configManager.GetConfig().IPConfigFile) == true)
             {
-                var opt = new JsonSerializerOptions
-                {
-                    TypeInfoResolver = IpPortDataContext.Default,
-                    PropertyNameCaseInsensitive = true
-                };
                 try
                 {
                     var deserializedObject = JsonSerializer.Deserialize(UtilityTools.DecryptString(File.ReadAllText(viewModel._configManager.GetConfig().IPConfigFile)), typeof(List<IpPortData>), IpPortDataContext.Default) as List<IpPortData>;

@@ -21,8 +21,7 @@ public partial class SettingsView : UserControl
     /// </summary>
     private void UserControl_Loaded(object sender, RoutedEventArgs e)
     {
-        var dataContext = this.DataContext;
-        var viewModel = dataContext as SettingsViewModel;
+        var viewModel = DataContext as SettingsViewModel;
         if (viewModel != null)
         {
             if (viewModel._configManager.GetConfig().CardInfo != null && !string.IsNullOrWhiteSpace(viewModel._configManager.GetConfig().CardInfo.Card))

@@ -33,11 +33,7 @@ namespace DreadHunger.ViewModels
             // the process alive when the app exits.
             new Thread(() =>
             {
-                var isbackthread = new Thread(FlushCardTime)
-                {
-                    IsBackground = true
-                };
-                isbackthread.Start();
+                new Thread(FlushCardTime) { IsBackground = true }.Start();
             })
             {
                 IsBackground = true

@@ -89,8 +89,7 @@ public partial class FilterRoomViewModel : DemoPageBase
                     var itemsplit = item.Split(':');
                     if (itemsplit.Length >= 3 && !string.IsNullOrWhiteSpace(itemsplit[1]) && !string.IsNullOrWhiteSpace(itemsplit[2]))
                     {
-                        var list = new SessionsPlayerViewModel(itemsplit[2], itemsplit[1]);
-                        Players.Add(list);
+                        Players.Add(new SessionsPlayerViewModel(itemsplit[2], itemsplit[1]));
                     }
                 }
             }
@@ -112,7 +111,7 @@ public partial class FilterRoomViewModel : DemoPageBase
             {
                 // The proxy is not started while the game runs. The dialog tells the user that
                 // switching it on or off mid-game breaks the connection.
-                if (!UtilityTools.GetShippingProgress())
+                if (!UtilityTools.GetShippingProcess())
                 {
                     try
                     {
@@ -186,7 +185,7 @@ public partial class FilterRoomViewModel : DemoPageBase
                 {
                     // Shutdown removes the system proxy, so it is refused while the game runs,
                     // matching the start-up rule.
-                    if (UtilityTools.GetShippingProgress())
+                    if (UtilityTools.GetShippingProcess())
                     {
                         Dispatcher.UIThread.InvokeAsync(() =>
                         {
@@ -384,7 +383,7 @@ public partial class FilterRoomViewModel : DemoPageBase
 
         // 将所有候选端口存储在列表中
         List<int> candidatePorts = new();
-        candidatePorts.Add((ushort)basePort); // 确保基础端口在候选列表中
+        candidatePorts.Add(basePort); // 确保基础端口在候选列表中
 
         // 添加范围内的所有端口
         for (ushort port = start; port <= end; port++)
@@ -458,13 +457,13 @@ public partial class FilterRoomViewModel : DemoPageBase
                 if (sessionListResponse != null)
                 {
                     // 创建HashSet来存储排除关键字，不区分大小写
-                    var countlist = Dispatcher.UIThread.Invoke(() => KeyList.Select(u => u.KeyString).ToList());
+                    var userKeys = Dispatcher.UIThread.Invoke(() => KeyList.Select(u => u.KeyString).ToList());
 
                     // Matching is case-insensitive substring search, so a one-letter key hides
                     // every room whose name contains that letter. Rooms that are not
                     // ListenServerReady are dropped as well, and the rest are sorted with the most
                     // players first.
-                    var excludedKeys = new HashSet<string>(countlist, StringComparer.OrdinalIgnoreCase);
+                    var excludedKeys = new HashSet<string>(userKeys, StringComparer.OrdinalIgnoreCase);
                     var systemkeys = new HashSet<string>(SystemKeyList, StringComparer.OrdinalIgnoreCase);
 
                     // 过滤会话数据
