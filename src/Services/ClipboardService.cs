@@ -6,17 +6,17 @@ namespace DreadHunger.Services
 {
     public class ClipboardService
     {
-        IClassicDesktopStyleApplicationLifetime apm;
+        IClassicDesktopStyleApplicationLifetime _lifetime;
 
-        public ClipboardService(IClassicDesktopStyleApplicationLifetime liftime)
+        public ClipboardService(IClassicDesktopStyleApplicationLifetime lifetime)
         {
-            apm = liftime;
+            _lifetime = lifetime;
         }
 
 
         public void CopyToClipboard(String text)
         {
-            apm.MainWindow?.Clipboard?.SetTextAsync(text);
+            _lifetime.MainWindow?.Clipboard?.SetTextAsync(text);
         }
     }
 }

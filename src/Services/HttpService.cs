@@ -217,7 +217,7 @@ public static class HttpService
     /// <summary>
     /// The running room's session log as text lines.
     /// </summary>
-    public static bool Sessoins(ChannelOwner owner, ISukiToastManager toastManager, out byte[] data) =>
+    public static bool Sessions(ChannelOwner owner, ISukiToastManager toastManager, out byte[] data) =>
         Send(HttpMethod.Get, Api("server/sessions", owner), null, out data);
     #endregion
 

@@ -52,7 +52,7 @@ namespace DreadHunger.Utilities
         /// 检测613是否启动
         /// </summary>
         /// <returns>启动为true</returns>
-        public static bool GetShippingProgress()
+        public static bool GetShippingProcess()
         {
             Process? hypergryph_Res = Process.GetProcessesByName("DreadHunger-Win64-Shipping").FirstOrDefault();
             if (hypergryph_Res is not null)
@@ -65,7 +65,7 @@ namespace DreadHunger.Utilities
         /// </summary>
         /// <param name="Shipping">获取的Process</param>
         /// <returns>启动为true</returns>
-        public static bool GetShippingProgress(out Process Shipping)
+        public static bool GetShippingProcess(out Process Shipping)
         {
             Process? hypergryph_Res = Process.GetProcessesByName("DreadHunger-Win64-Shipping").FirstOrDefault();
             Shipping = hypergryph_Res;
@@ -226,18 +226,18 @@ namespace DreadHunger.Utilities
         }
 
         #region 联机
-        public static bool JoinGame(ConfigManager _configManager, String IpandPort, out String result)
+        public static bool JoinGame(ConfigManager configManager, String IpandPort, out String result)
         {
             #region 安装
-            if (!File.Exists(_configManager.GetConfig().DhcFile) || !File.Exists(_configManager.GetConfig().DhcDllFile))
+            if (!File.Exists(configManager.GetConfig().DhcFile) || !File.Exists(configManager.GetConfig().DhcDllFile))
             {
-                if (HttpService.GetBytesByUrl(UrlService.GetUrlByChannelName("dhc", _configManager.GetConfig().Owner), out var bytes))
+                if (HttpService.GetBytesByUrl(UrlService.GetUrlByChannelName("dhc", configManager.GetConfig().Owner), out var bytes))
                 {
-                    String filePath = Path.Combine(_configManager.GetConfig().DirectoryPath, "dhc.zip");
+                    String filePath = Path.Combine(configManager.GetConfig().DirectoryPath, "dhc.zip");
                     try
                     {
                         File.WriteAllBytes(filePath, bytes);
-                        ExtractWithOverwrite(filePath, _configManager.GetConfig().DirectoryPath);
+                        ExtractWithOverwrite(filePath, configManager.GetConfig().DirectoryPath);
                         Thread.Sleep(1000);
                         File.Delete(filePath);
                     }
@@ -245,7 +245,7 @@ namespace DreadHunger.Utilities
                 }
             }
             #endregion
-            if (File.Exists(_configManager.GetConfig().DhcFile) && File.Exists(_configManager.GetConfig().DhcDllFile))
+            if (File.Exists(configManager.GetConfig().DhcFile) && File.Exists(configManager.GetConfig().DhcDllFile))
             {
                 try
                 {
@@ -253,7 +253,7 @@ namespace DreadHunger.Utilities
                     {
                         process.StartInfo = new ProcessStartInfo
                         {
-                            FileName = _configManager.GetConfig().DhcFile,
+                            FileName = configManager.GetConfig().DhcFile,
                             UseShellExecute = false,
                             RedirectStandardInput = true,
                             RedirectStandardOutput = true,
@@ -399,13 +399,13 @@ namespace DreadHunger.Utilities
 
                 if (steam is not null)
                 {
-                    var systemPath = Path.Combine(Path.GetDirectoryName(steam.MainModule.FileName), "config", "loginusers.vdf");
-                    if (File.Exists(systemPath))
+                    var loginUsersPath = Path.Combine(Path.GetDirectoryName(steam.MainModule.FileName), "config", "loginusers.vdf");
+                    if (File.Exists(loginUsersPath))
                     {
                         try
                         {
                             // 打开文件
-                            using (FileStream fileStream = new FileStream(systemPath, FileMode.Open, FileAccess.Read, FileShare.Read))
+                            using (FileStream fileStream = new FileStream(loginUsersPath, FileMode.Open, FileAccess.Read, FileShare.Read))
                             using (StreamReader reader = new StreamReader(fileStream))
                             {
                                 string line;

@@ -69,12 +69,12 @@ public partial class BindOfflineGameViewModel : ObservableObject, ISukiStackPage
         if (Path.GetFileName(exePath).ToLower() == "dreadhunger.exe" && File.Exists(exePath)
             && UtilityTools.GetShippingByMainPath(Path.GetDirectoryName(exePath), out var ship))
         {
-            _viewModel._dialogManager.CreateDialog().WithViewModel(x => new UpdateSteamIdViewModel(_viewModel, SteamID, ship, x, 120, (a, y) =>
+            _viewModel._dialogManager.CreateDialog().WithViewModel(x => new UpdateSteamIdViewModel(_viewModel, SteamID, ship, x, 120, (success, message) =>
             {
                 Dispatcher.UIThread.InvokeAsync(() =>
                 {
-                    _viewModel._toastManager.CreateSimpleInfoToast().WithTitle("通知").WithContent(y).Queue();
-                    if (a)
+                    _viewModel._toastManager.CreateSimpleInfoToast().WithTitle("通知").WithContent(message).Queue();
+                    if (success)
                     {
                         _viewModel._configManager.GetConfig().IsOfflineGame = true;
                         _viewModel._configManager.GetConfig().SetShippingPath(ship);

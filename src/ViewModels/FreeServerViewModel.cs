@@ -96,8 +96,8 @@ namespace DreadHunger.ViewModels
             string url = $"http://{control!.GameServerIp}:99/{control.RoomName}{control.RoomId}.log";
             // The file name uses local time to the minute plus a fixed address suffix. Two logs
             // saved in the same minute overwrite each other.
-            string filname = $"{DateTime.Now:yyyy MM-dd HH.mm} 127.0.0.1.log";
-            string logpath = Path.Combine(_configManager.GetConfig()!.LogFilePath, filname);
+            string fileName = $"{DateTime.Now:yyyy MM-dd HH.mm} 127.0.0.1.log";
+            string logpath = Path.Combine(_configManager.GetConfig()!.LogFilePath, fileName);
             Response response;
             do
             {
@@ -357,11 +357,11 @@ namespace DreadHunger.ViewModels
                     ];
                     // With the defaults this gives "【公益服】峰顶 8人 2狼 4天 9分钟/天 1寒冷 1动物伤害 1饥饿度
                     // 1煤燃烧率【来自组队邀请】".
-                    string json = "【公益服】"+string.Join(" ", items)+ "【来自组队邀请】";
-                    ChatViewModel.SendMessage(json, _configManager.GetConfig()!.Nickname!, _configManager.GetConfig()!.CardInfo!.Card);
+                    string invite = "【公益服】"+string.Join(" ", items)+ "【来自组队邀请】";
+                    ChatViewModel.SendMessage(invite, _configManager.GetConfig()!.Nickname!, _configManager.GetConfig()!.CardInfo!.Card);
                     _toastManager.CreateSimpleInfoToast()
                         .WithTitle("已发送至聊天频道")
-                        .WithContent($"发送成功：{json}")
+                        .WithContent($"发送成功：{invite}")
                         .Queue();
                 }
                 else

@@ -70,7 +70,7 @@ public partial class ModInfoViewModel : ObservableObject
         IsDownload = false;
         // The flags are cleared before the scan thread starts, so the card shows as not installed
         // until the scan sets them.
-        var task = new Thread(() =>
+        var thread = new Thread(() =>
         {
             var Extension = ".pak";
             // A mod with either download URL can be installed. With neither, it is marked for
@@ -152,10 +152,10 @@ public partial class ModInfoViewModel : ObservableObject
 
             if (!string.IsNullOrWhiteSpace(_configManager.GetConfig().DisableModPath) && Directory.Exists(_configManager.GetConfig().DisableModPath))
             {
-                var targetFile2 = Directory.GetFiles(_configManager.GetConfig().DisableModPath, "*" + Extension, SearchOption.AllDirectories).ToList();
+                var disabledFiles = Directory.GetFiles(_configManager.GetConfig().DisableModPath, "*" + Extension, SearchOption.AllDirectories).ToList();
                 // The disabled folder counts only if no active copy was found. A mod present in
                 // both places shows as installed and enabled.
-                if (!IsInstalled && targetFile2.FirstOrDefault(x => Path.GetFileName(x) == Mod.ModPakFileName) is not null)
+                if (!IsInstalled && disabledFiles.FirstOrDefault(x => Path.GetFileName(x) == Mod.ModPakFileName) is not null)
                 {
                     CanInstall = false;
                     IsDisabled = true;
@@ -168,7 +168,7 @@ public partial class ModInfoViewModel : ObservableObject
         {
             IsBackground = true
         };
-        task.Start();
+        thread.Start();
     }
     #endregion
 
@@ -192,7 +192,7 @@ public partial class ModInfoViewModel : ObservableObject
     [RelayCommand]
     public void Disable(ModInfoViewModel modInfoViewModel)
     {
-        var task = new Thread(() =>
+        var thread = new Thread(() =>
         {
             if (!Directory.Exists(_configManager.GetConfig().DisableModPath)) { Directory.CreateDirectory(_configManager.GetConfig().DisableModPath); }
 
@@ -232,7 +232,7 @@ public partial class ModInfoViewModel : ObservableObject
         {
             IsBackground = true
         };
-        task.Start();
+        thread.Start();
     }
 
     [RelayCommand]
@@ -245,7 +245,7 @@ public partial class ModInfoViewModel : ObservableObject
     [RelayCommand]
     public void Enable(ModInfoViewModel modInfoViewModel)
     {
-        var task = new Thread(() =>
+        var thread = new Thread(() =>
         {
             // Files are installed into the install subfolder of the mod folder, which is created
             // when missing.
@@ -295,7 +295,7 @@ public partial class ModInfoViewModel : ObservableObject
         {
             IsBackground = true
         };
-        task.Start();
+        thread.Start();
     }
 
     //安装
@@ -310,7 +310,7 @@ public partial class ModInfoViewModel : ObservableObject
                 Directory.CreateDirectory(pakFullPath);
             var pakFullName = Path.Combine(pakFullPath, ModFileName(modInfoViewModel.Mod.ModPakFileName));
             var sigFullName = Path.Combine(pakFullPath, ModFileName(modInfoViewModel.Mod.ModSigFileName));
-            var task = new Thread(() =>
+            var thread = new Thread(() =>
             {
                 // The signature is downloaded first, and the pak download starts from the
                 // signature's completion callback.
@@ -363,7 +363,7 @@ public partial class ModInfoViewModel : ObservableObject
             {
                 IsBackground = true
             };
-            task.Start();
+            thread.Start();
         }
         else
         {
@@ -380,7 +380,7 @@ public partial class ModInfoViewModel : ObservableObject
     [RelayCommand]
     public void UnInstall(ModInfoViewModel modInfoViewModel)
     {
-        var task = new Thread(() =>
+        var thread = new Thread(() =>
         {
             // The search covers everything under the parent of the mod folder, so copies kept in
             // other folders there, such as a disabled folder, are deleted too.
@@ -416,12 +416,12 @@ public partial class ModInfoViewModel : ObservableObject
         {
             IsBackground = true
         };
-        _unInstallTask = task;
-        task.Start();
+        _unInstallThread = thread;
+        thread.Start();
     }
 
     /// <summary>The last uninstall's thread, which an update waits for before it installs.</summary>
-    private Thread? _unInstallTask;
+    private Thread? _unInstallThread;
 
     //更新
     [RelayCommand]
@@ -429,7 +429,7 @@ public partial class ModInfoViewModel : ObservableObject
     {
         // The uninstall finishes before the install starts, so it can't delete the new files.
         UnInstall(modInfoViewModel);
-        _unInstallTask?.Join();
+        _unInstallThread?.Join();
         Install(modInfoViewModel);
     }
     #endregion

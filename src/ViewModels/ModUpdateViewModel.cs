@@ -114,9 +114,9 @@ namespace DreadHunger.ViewModels
             // The files go before Install starts its download, so an update can't delete the new copy.
             try
             {
-                var content = Directory.GetParent(_configManager.GetConfig().ModPath).FullName;
-                foreach (var item in Directory.GetFiles(content, Path.GetFileName(modInfo.Mod.ModPakFileName), SearchOption.AllDirectories)
-                    .Concat(Directory.GetFiles(content, Path.GetFileName(modInfo.Mod.ModSigFileName), SearchOption.AllDirectories)))
+                var searchRoot = Directory.GetParent(_configManager.GetConfig().ModPath).FullName;
+                foreach (var item in Directory.GetFiles(searchRoot, Path.GetFileName(modInfo.Mod.ModPakFileName), SearchOption.AllDirectories)
+                    .Concat(Directory.GetFiles(searchRoot, Path.GetFileName(modInfo.Mod.ModSigFileName), SearchOption.AllDirectories)))
                 {
                     File.Delete(item);
                 }

@@ -30,7 +30,7 @@ public partial class OfflineGameManageViewModel : ObservableObject, ISukiStackPa
     [RelayCommand]
     public void StartOfflineGame()
     {
-        if (UtilityTools.GetShippingProgress())
+        if (UtilityTools.GetShippingProcess())
         {
             Toast("游戏运行中");
             return;
@@ -53,9 +53,9 @@ public partial class OfflineGameManageViewModel : ObservableObject, ISukiStackPa
     {
         UtilityTools.GetSteamIdList(out var list);
         var ship = _viewModel._configManager.GetConfig().ShippingPath;
-        _viewModel._dialogManager.CreateDialog().WithViewModel(x => new UpdateSteamIdViewModel(_viewModel, list.FirstOrDefault() ?? "", ship, x, 120, (a, y) =>
+        _viewModel._dialogManager.CreateDialog().WithViewModel(x => new UpdateSteamIdViewModel(_viewModel, list.FirstOrDefault() ?? "", ship, x, 120, (success, message) =>
         {
-            Dispatcher.UIThread.InvokeAsync(() => Toast(y));
+            Dispatcher.UIThread.InvokeAsync(() => Toast(message));
         })).TryShow();
     }
 

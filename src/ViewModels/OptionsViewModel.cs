@@ -128,7 +128,7 @@ namespace DreadHunger.ViewModels
         public void BindGame()
         {
             // A running game process gives the folder straight away, without asking the user.
-            if (UtilityTools.GetShippingProgress(out Process process))
+            if (UtilityTools.GetShippingProcess(out Process process))
             {
                 _configManager.GetConfig().SetShippingPath(Path.GetDirectoryName(process.MainModule.FileName));
                 IsBindGame = true;

@@ -149,7 +149,7 @@ namespace DreadHunger.ViewModels
             var frida = Path.Combine(ConfigManager.GetConfig().ShippingPath, "frida.dll");
 
             var DreadHunger = Path.Combine(ConfigManager.GetConfig().ShippingPath, "DreadHunger-Win64-Shipping.exe");
-            if (UtilityTools.GetShippingProgress(out _))
+            if (UtilityTools.GetShippingProcess(out _))
             {
                 SukiToastManager.CreateSimpleInfoToast().WithTitle("通知").WithContent("请先关闭游戏").Queue();
                 return;

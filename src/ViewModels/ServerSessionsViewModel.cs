@@ -56,7 +56,7 @@ public partial class ServerSessionsViewModel : ObservableObject
 
     public void ServerSessions()
     {
-        if (HttpService.Sessoins(ViewModel._configManager.GetConfig().Owner,
+        if (HttpService.Sessions(ViewModel._configManager.GetConfig().Owner,
                 ViewModel.ToastManager,
                 out var response))
         {

@@ -22,7 +22,7 @@ public partial class ServerSettingsViewModel : ObservableObject , ICreateServer
     /// This is the full Windows path of the pipe, and File.Exists on it is used as the check for an
     /// existing pipe. The listener itself is created with the short name.
     /// </summary>
-    private const string PipeName = @"\\.\pipe\DHCreateServer";
+    private const string PipePath = @"\\.\pipe\DHCreateServer";
     private static bool _pipeStarted;
 
     [ObservableProperty] private bool _isBusy;
@@ -50,7 +50,7 @@ public partial class ServerSettingsViewModel : ObservableObject , ICreateServer
         }){IsBackground = true}.Start();
 
         // The listener thread starts only when no pipe with this path is found, and once per process.
-        if (!File.Exists(PipeName) && !_pipeStarted)
+        if (!File.Exists(PipePath) && !_pipeStarted)
         {
             _pipeStarted = true;
             new Thread(AutoCreateServerPipe){IsBackground = true}.Start();
@@ -171,7 +171,7 @@ public partial class ServerSettingsViewModel : ObservableObject , ICreateServer
     private void AutoCreateServerPipe()
     {
         var pipeName = "DHCreateServer";
-        if (!File.Exists(PipeName))
+        if (!File.Exists(PipePath))
         {
             while (true)
             {

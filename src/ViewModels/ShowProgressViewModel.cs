@@ -46,7 +46,7 @@ namespace DreadHunger.ViewModels
                     // 10, ... 90, so it never reaches 100 inside the loop.
                     ProgressValue = ((double)i / seconds) * 100;
                     Process shippingProcess;
-                    if (UtilityTools.GetShippingProgress(out shippingProcess))
+                    if (UtilityTools.GetShippingProcess(out shippingProcess))
                     {
                         _ = Dispatcher.UIThread.InvokeAsync(() =>
                         {

@@ -60,10 +60,10 @@ namespace DreadHunger.ViewModels
             // The current main category and subcategory are remembered so the selection can be
             // restored by Name after the rebuild.
             MainCategoriesViewModel? before = Selected;
-            SubCategoriesViewModel? subcategoriesViewModel = new SubCategoriesViewModel();
+            SubCategoriesViewModel? beforeSubCategory = new SubCategoriesViewModel();
             if (before != null)
             {
-                subcategoriesViewModel = Selected.Selected;
+                beforeSubCategory = Selected.Selected;
             }
             // Cleared before fetching, so if either request fails the list stays empty.
             Avalonia.Threading.Dispatcher.UIThread.Invoke(() => MainCategories.Clear());
@@ -80,23 +80,23 @@ namespace DreadHunger.ViewModels
                         main.Name = categoryItem.Header;
                         foreach (Item SubCategory in categoryItem.Items)
                         {
-                            var modsss = mods.Where(x => x.ModType == SubCategory.Id);
+                            var subCategoryMods = mods.Where(x => x.ModType == SubCategory.Id);
                             // Subcategories with no matching mods are left out. A main category
                             // can then end up with none.
-                            if (modsss.Count() > 0)
+                            if (subCategoryMods.Count() > 0)
                             {
                                 SubCategoriesViewModel subCategoriesViewModel = new SubCategoriesViewModel();
                                 subCategoriesViewModel.Name = SubCategory.Name;
-                                foreach (ModContent mod in modsss)
+                                foreach (ModContent mod in subCategoryMods)
                                 {
                                     // Each mod is matched to a subcategory by comparing ModType
                                     // with the subcategory Id.
                                     subCategoriesViewModel.ModInfoLists.Add(new ModInfoViewModel(this, mod, IsFirst));
                                 }
                                 main.CategoryLists.Add(subCategoriesViewModel);
-                                if(subcategoriesViewModel != null)
+                                if(beforeSubCategory != null)
                                 {
-                                    if(subcategoriesViewModel.Name == subCategoriesViewModel.Name)
+                                    if(beforeSubCategory.Name == subCategoriesViewModel.Name)
                                     {
                                         main.Selected = subCategoriesViewModel;
                                     }

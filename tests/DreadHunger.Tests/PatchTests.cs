@@ -86,7 +86,7 @@ public class PatchTests : IClassFixture<BackendFixture>, IDisposable
             TestApp.Run(() =>
             {
                 var (card, toasts, script) = Open(installed: false);
-                Assert.True(TestApp.Until(() => UtilityTools.GetShippingProgress()));
+                Assert.True(TestApp.Until(() => UtilityTools.GetShippingProcess()));
 
                 card.Install();
 
