@@ -34,7 +34,7 @@ public partial class BuyCardView : UserControl
 			{
 				if (HttpService.GetVersion(viewModel._configManager.GetConfig().Owner, out var res))
 				{
-					viewModel.Anncounce = res.Pay_banner;
+					viewModel.Announce = res.Pay_banner;
 				}
 			});
 			thread.IsBackground = true;

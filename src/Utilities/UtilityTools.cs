@@ -226,7 +226,7 @@ namespace DreadHunger.Utilities
         }
 
         #region 联机
-        public static bool JoinGame(ConfigManager configManager, String IpandPort, out String result)
+        public static bool JoinGame(ConfigManager configManager, String ipAndPort, out String result)
         {
             #region 安装
             if (!File.Exists(configManager.GetConfig().DhcFile) || !File.Exists(configManager.GetConfig().DhcDllFile))
@@ -268,7 +268,7 @@ namespace DreadHunger.Utilities
                         Thread.Sleep(500);
 
                         // 向标准输入写入内容
-                        process.StandardInput.WriteLine(IpandPort);
+                        process.StandardInput.WriteLine(ipAndPort);
                         process.StandardInput.Flush();
                         // 读取标准输出
                         string output = process.StandardOutput.ReadToEnd();

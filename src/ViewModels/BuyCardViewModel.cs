@@ -19,7 +19,7 @@ namespace DreadHunger.ViewModels
         [ObservableProperty]
         public partial ImageBrush TaoBaoImg { get; set; }
         [ObservableProperty]
-        public partial string Anncounce { get; set; }
+        public partial string Announce { get; set; }
         [ObservableProperty]
         public partial string NowCard { get; set; }
         [ObservableProperty]

@@ -31,7 +31,7 @@ public partial class MainWindowViewModel : ObservableObject
     public readonly ConfigManager _configManager;
     public IAvaloniaReadOnlyList<DemoPageBase> DemoPages { get; }
     [ObservableProperty]
-    private string? _anncounce;
+    private string? _announce;
     [ObservableProperty]
     private bool _isTopMost;
     [ObservableProperty]
@@ -151,7 +151,7 @@ public partial class MainWindowViewModel : ObservableObject
     }
 
     [RelayCommand]
-    public void ChangeSiderBarStatus()
+    public void ChangeSideBarStatus()
     {
         // The new value is written to the config, so the saved state always matches the sidebar.
         IsMenuExpanded = !IsMenuExpanded;

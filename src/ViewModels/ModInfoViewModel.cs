@@ -31,7 +31,7 @@ public partial class ModInfoViewModel : ObservableObject
     [ObservableProperty] private bool _isNeedUpdate;
     [ObservableProperty] private bool _isDownload;
     [ObservableProperty] private int _downloadProgress;
-    [ObservableProperty] private ImageBrush _backgound;
+    [ObservableProperty] private ImageBrush _background;
     [ObservableProperty] private bool _canShow = true;
     [ObservableProperty] private bool _hasVideo;
 
@@ -92,7 +92,7 @@ public partial class ModInfoViewModel : ObservableObject
             // The image is fetched on this worker thread, but the brush is created and assigned on
             // the UI thread.
             if (HttpService.GetBitmapByUrl(Mod.ModImgUrl, out var bitmap))
-                Dispatcher.UIThread.InvokeAsync(() => Backgound = new ImageBrush(bitmap) { Stretch = Stretch.UniformToFill });
+                Dispatcher.UIThread.InvokeAsync(() => Background = new ImageBrush(bitmap) { Stretch = Stretch.UniformToFill });
 
             // With no game mod folder set, or one that is gone, the scan stops here and the
             // disabled folder is not checked either.

@@ -60,7 +60,7 @@ public partial class OfflineGameManageViewModel : ObservableObject, ISukiStackPa
     }
 
     [RelayCommand]
-    public void UnBindOfficelineGame()
+    public void UnBindOfflineGame()
     {
         _viewModel._configManager.GetConfig().IsOfflineGame = false;
         _viewModel._configManager.GetConfig().SetShippingPath("");

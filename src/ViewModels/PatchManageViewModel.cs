@@ -36,7 +36,7 @@ namespace DreadHunger.ViewModels
         [ObservableProperty]
         private bool _hasVideo;
         [ObservableProperty]
-        private Avalonia.Media.ImageBrush _backgound;
+        private Avalonia.Media.ImageBrush _background;
         public ISukiToastManager SukiToastManager { get; }
         public ISukiDialogManager SukiDialogManager { get; }
         public ConfigManager ConfigManager { get; }
@@ -68,7 +68,7 @@ namespace DreadHunger.ViewModels
                 {
                     Dispatcher.UIThread.InvokeAsync(() =>
                     {
-                        Backgound = new Avalonia.Media.ImageBrush(bitmap) { Stretch = Avalonia.Media.Stretch.UniformToFill };
+                        Background = new Avalonia.Media.ImageBrush(bitmap) { Stretch = Avalonia.Media.Stretch.UniformToFill };
                     });
                 }
                 // A bound game folder that is gone counts as no game, as an empty path does.
@@ -248,14 +248,14 @@ namespace DreadHunger.ViewModels
                     return;
                 }
             }
-            var PatchFullNames = Path.Combine(ConfigManager.GetConfig().PatchInstallPath, Patch.PatchFileName);
-            UtilityTools.Download(Patch.PatchUrl, PatchFullNames, x =>
+            var patchPath = Path.Combine(ConfigManager.GetConfig().PatchInstallPath, Patch.PatchFileName);
+            UtilityTools.Download(Patch.PatchUrl, patchPath, x =>
             {
 
             }, a =>
             {
                 IsDownload = false;
-                if (UtilityTools.CalculateMD5Checksum(PatchFullNames) == Patch.PatchJsMd5)
+                if (UtilityTools.CalculateMD5Checksum(patchPath) == Patch.PatchJsMd5)
                 {
                     IsInstalled = true;
                     CanInstall = false;
@@ -264,7 +264,7 @@ namespace DreadHunger.ViewModels
                 }
                 else
                 {
-                    try { File.Delete(PatchFullNames); } catch (Exception) { }
+                    try { File.Delete(patchPath); } catch (Exception) { }
                     SukiToastManager.CreateSimpleInfoToast().WithTitle("通知").WithContent($"{Name}安装失败").Queue();
                 }
             });

@@ -26,7 +26,7 @@ public partial class PayChannelInfoViewModel : ObservableObject
     private bool _isChecked;//勾选
 
     [ObservableProperty]
-    private ImageBrush _backgound;
+    private ImageBrush _background;
 
     [ObservableProperty]
     private string _subject;//支付渠道名称
@@ -47,7 +47,7 @@ public partial class PayChannelInfoViewModel : ObservableObject
         {
             Dispatcher.UIThread.InvokeAsync(() =>
             {
-                this.Backgound = new ImageBrush(bitmap) { Stretch = Stretch.UniformToFill };
+                this.Background = new ImageBrush(bitmap) { Stretch = Stretch.UniformToFill };
             });
         }
         else

@@ -16,7 +16,7 @@ public partial class ReadyToOfflineGameViewModel : ObservableObject,ISukiStackPa
     }
 
     [RelayCommand]
-    public void UesOfflineGame()
+    public void UseOfflineGame()
     {
         // Moves the parent to its next page, creating a new FlushSteamIdViewModel on that same
         // parent each time.

@@ -422,11 +422,11 @@ namespace DreadHunger.ViewModels
                 // Relinking is disabled for the whole scan. If no join is found, CanRelink stays
                 // false while LastIP and LastDate keep their previous values.
                 CanRelink = false;
-                if (GetLogFile(out List<string> fileList) && GetIpDictionary(fileList, out SortedDictionary<DateTime, string> ipDictionarys))
+                if (GetLogFile(out List<string> fileList) && GetIpDictionary(fileList, out SortedDictionary<DateTime, string> ipDictionary))
                 {
                     // The dictionary is ordered by time ascending, so the last entry is the most
                     // recent join across all the scanned files, not just the newest file.
-                    var lastData = ipDictionarys.LastOrDefault();
+                    var lastData = ipDictionary.LastOrDefault();
                     // Kept as a guard even though GetIpDictionary returns false when it is empty.
                     // A default pair carries a null Value.
                     if (lastData.Value != null)

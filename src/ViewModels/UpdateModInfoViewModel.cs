@@ -43,7 +43,7 @@ namespace DreadHunger.ViewModels
         private bool _hasVideo;
 
         [ObservableProperty]
-        private ImageBrush _backgound;
+        private ImageBrush _background;
 
         public IModManager ModManager { get; }
 
@@ -102,7 +102,7 @@ namespace DreadHunger.ViewModels
                         // that thread.
                         Dispatcher.UIThread.InvokeAsync(delegate
                         {
-                            Backgound = new ImageBrush(bitmap)
+                            Background = new ImageBrush(bitmap)
                             {
                                 Stretch = Stretch.UniformToFill
                             };

@@ -141,7 +141,7 @@ public partial class MainWindow : SukiWindow
                 {
                     if (HttpService.GetAnnouncement(_configModel.Owner, out var response) && response.Code == 0)
                     {
-                        viewModel.Anncounce = response.Message;
+                        viewModel.Announce = response.Message;
                     }
                     Thread.Sleep(60000);
                 }

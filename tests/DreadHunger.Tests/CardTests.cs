@@ -58,7 +58,7 @@ public class CardTests : IClassFixture<BackendFixture>
     {
         var page = new Page<BuyCardViewModel>();
         page.Services.GetRequiredService<ConfigManager>().SaveCard("", false, 0);
-        Assert.True(TestApp.Until(() => page.Vm.TimeCardList.Count == 2 && page.Vm.PayChannelList.Count == 2 && page.Vm.Anncounce != null));
+        Assert.True(TestApp.Until(() => page.Vm.TimeCardList.Count == 2 && page.Vm.PayChannelList.Count == 2 && page.Vm.Announce != null));
         return page;
     }
 
@@ -70,9 +70,9 @@ public class CardTests : IClassFixture<BackendFixture>
             var page = OpenLoaded();
             HttpService.GetVersion(ChannelOwner.Cui, out var version);
 
-            Assert.Equal(version.Pay_banner, page.Vm.Anncounce);
+            Assert.Equal(version.Pay_banner, page.Vm.Announce);
             Assert.Equal(new[] { "天卡", "周卡" }, page.Vm.TimeCardList.Select(x => x.TimeCardInfo.Subject));
-            Assert.All(page.Vm.PayChannelList, x => Assert.NotNull(x.Backgound));
+            Assert.All(page.Vm.PayChannelList, x => Assert.NotNull(x.Background));
             Assert.False(page.Vm.HasCard);
             page.Window.Close();
         });

@@ -96,7 +96,7 @@ public class CreateServerTests : IClassFixture<OwnDataBackend>
     private static void BuyCardLoaded(ServiceProvider services)
     {
         var buy = services.GetRequiredService<BuyCardViewModel>();
-        Assert.True(TestApp.Until(() => buy.TimeCardList.Count > 0 && buy.NowCard == "" && buy.Anncounce is not null));
+        Assert.True(TestApp.Until(() => buy.TimeCardList.Count > 0 && buy.NowCard == "" && buy.Announce is not null));
         TestApp.Until(() => false, 100);
     }
 

@@ -75,7 +75,7 @@ public class MainWindowTests : IClassFixture<BackendFixture>
 
             var (window, vm, config, _) = Open();
 
-            Assert.True(TestApp.Until(() => vm.Anncounce == announcement && config.ShareLink != "" && !File.Exists(Path.Combine(logs, "old.log"))));
+            Assert.True(TestApp.Until(() => vm.Announce == announcement && config.ShareLink != "" && !File.Exists(Path.Combine(logs, "old.log"))));
             Assert.True(File.Exists(Path.Combine(logs, "new.log")));
             Assert.Equal(_backend.Address + "download/Update", config.ShareLink);
             Assert.False(TestApp.Until(() => config.CardInfo != null, 1500));
@@ -201,7 +201,7 @@ public class MainWindowTests : IClassFixture<BackendFixture>
 
             vm.IsLightTheme = !vm.IsLightTheme;
             color.SwitchToColorTheme(color.Color);
-            vm.ChangeSiderBarStatus();
+            vm.ChangeSideBarStatus();
             vm.ChangeWindowTopMostStatus();
 
             var theme = SukiTheme.GetInstance();

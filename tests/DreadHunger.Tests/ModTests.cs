@@ -83,7 +83,7 @@ public class ModTests : IClassFixture<BackendFixture>, IDisposable
             Assert.True(TestApp.Until(() => window.GetVisualDescendants().OfType<SkinManageView>().SingleOrDefault()?.FindDescendantOfType<TabControl>()?.ItemCount == 3));
             window.GetVisualDescendants().OfType<SkinManageView>().Single().FindDescendantOfType<TabControl>()!.SelectedIndex = 0;
             Assert.True(TestApp.Until(() => window.GetVisualDescendants().OfType<ModInfoView>()
-                .Any(x => x.IsEffectivelyVisible && x.DataContext is ModInfoViewModel { Name: "示例角色皮肤", HasVideo: true, CanInstall: true, Backgound: not null })));
+                .Any(x => x.IsEffectivelyVisible && x.DataContext is ModInfoViewModel { Name: "示例角色皮肤", HasVideo: true, CanInstall: true, Background: not null })));
             Assert.True(TestApp.Until(() => page.MainCategories.Count == 3));
             Assert.Equal(new[] { "皮肤", "界面", "玩法" }, page.MainCategories.Select(x => x.Name));
             Assert.Equal(new[] { "角色皮肤", "武器皮肤", "界面美化", "房间人数" }, page.MainCategories.SelectMany(x => x.CategoryLists).Select(x => x.Name));
