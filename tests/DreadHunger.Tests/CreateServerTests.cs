@@ -74,6 +74,18 @@ public class CreateServerTests : IClassFixture<OwnDataBackend>
 
     internal static void Click(Window window, string text) => TestApp.Click(window, Button(window, text));
 
+    /// <summary>The main window at 1400×900 on the page TPage; toasts as "title|content".</summary>
+    internal static (Window Window, ServiceProvider Services, List<string> Toasts) OpenPage<TPage>()
+    {
+        var (window, _, services) = CoreTests.OpenMainWindow();
+        window.Width = 1400;
+        window.Height = 900;
+        var toasts = new List<string>();
+        services.GetRequiredService<ISukiToastManager>().ToastQueued += (_, t) => toasts.Add($"{t.Title}|{t.Content}");
+        services.GetRequiredService<PageNavigationService>().RequestNavigation<TPage>();
+        return (window, services, toasts);
+    }
+
     /// <summary>
     /// The main window on 创建服务器 once the form shows its modes (after the default choice unless a last choice is
     /// kept); toasts as "title|content".
@@ -81,12 +93,7 @@ public class CreateServerTests : IClassFixture<OwnDataBackend>
     internal static (Window Window, CreateServerViewModel Page, ServiceProvider Services, List<string> Toasts) Open(bool keepLastChoice = false)
     {
         if (!keepLastChoice) File.Delete(new ConfigModel(ChannelOwner.Cui, "2.4").LastCheckedFile);
-        var (window, _, services) = CoreTests.OpenMainWindow();
-        window.Width = 1400;
-        window.Height = 900;
-        var toasts = new List<string>();
-        services.GetRequiredService<ISukiToastManager>().ToastQueued += (_, t) => toasts.Add($"{t.Title}|{t.Content}");
-        services.GetRequiredService<PageNavigationService>().RequestNavigation<CreateServerViewModel>();
+        var (window, services, toasts) = OpenPage<CreateServerViewModel>();
         var page = services.GetRequiredService<CreateServerViewModel>();
         Assert.True(TestApp.Until(() => window.GetVisualDescendants().OfType<CheckBox>().Any(x => x.DataContext is ModeListInfo)));
         return (window, page, services, toasts);

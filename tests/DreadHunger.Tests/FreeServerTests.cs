@@ -1,11 +1,9 @@
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.VisualTree;
-using DreadHunger.Services;
 using DreadHunger.ViewModels;
 using Microsoft.Extensions.DependencyInjection;
 using SukiUI.Dialogs;
-using SukiUI.Toasts;
 using Xunit;
 using static DreadHunger.Tests.CreateServerTests;
 
@@ -16,12 +14,7 @@ public class FreeServerTests
 {
     private static (Window Window, FreeServerViewModel Page, ISukiDialogManager Dialogs, List<string> Toasts) Open()
     {
-        var (window, _, services) = CoreTests.OpenMainWindow();
-        window.Width = 1400;
-        window.Height = 900;
-        var toasts = new List<string>();
-        services.GetRequiredService<ISukiToastManager>().ToastQueued += (_, t) => toasts.Add($"{t.Title}|{t.Content}");
-        services.GetRequiredService<PageNavigationService>().RequestNavigation<FreeServerViewModel>();
+        var (window, services, toasts) = OpenPage<FreeServerViewModel>();
         Assert.True(TestApp.Until(() => window.GetVisualDescendants().OfType<FreeServerView>().Any()));
         window.UpdateLayout();
         return (window, services.GetRequiredService<FreeServerViewModel>(), services.GetRequiredService<ISukiDialogManager>(), toasts);
